@@ -11,6 +11,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
+using NorsaRia.Data;
 using NorsaRia.Properties;
 using NorsaRia.Utils;
 using NorsaRiaUpdate;

@@ -1,4 +1,3 @@
-using BarcodeLib;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -6,7 +5,7 @@ using System.IO;
 using System.Text;
 namespace NorsaRia.Utils
 {
-    using NorsaRiaUpdater.Utils;
+    using NorsaRiaUpdate.Utils;
     using System.Linq;
     using System.Runtime.InteropServices;
 
@@ -197,6 +196,33 @@ namespace NorsaRia.Utils
             this.Department = department;
             this.Vat = vat;
         }
+    }
+    public class FPrintItem
+    {
+        public FPrintProduct Product { get; set; }
+        public FPrintText Text { get; set; }
+        public FPrintDiscount Discount { get; set; }
+        public FPrintTotal Total { get; set; }
+        public FPrintItem(FPrintProduct product, FPrintText text, FPrintDiscount discount, FPrintTotal total)
+        {
+            this.Product = product;
+            this.Text = text;
+            this.Discount = discount;
+            this.Total = total;
+        }
+    }
+    public class FPrintDiscount
+    {
+        public int Tip { get; set; }
+        public decimal Amount { get; set; }
+        public FPrintDiscount(int tip, decimal amount)
+        {
+            this.Tip = tip;
+            this.Amount = amount;
+        }
+    }
+    public class Anaf
+    {
     }
     public class FPrintText
     {

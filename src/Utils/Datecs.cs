@@ -10,6 +10,8 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Text;
 
+using NorsaRia.Data;
+
 namespace NorsaRia.Utils
 {
     partial class Datecs : GenericFiscalPrinter, IDisposable
@@ -168,6 +170,31 @@ namespace NorsaRia.Utils
             Thread.Sleep(100);
         }
         #endregion
+
+        /// <summary>
+        /// Creates the COM object, gives it the connection read in the constructor and opens it.
+        /// On failure the object is dropped, so the next GetStatus tries again.
+        /// </summary>
+        public override CommunicationStatus OpenDriver()
+        {
+            dude = new global::dude.CFD_DUDE();
+            if (_connection == ConnectionType.LAN)
+            {
+                dude.set_TCPIP(ServerAddress, ServerPort);
+            }
+            else
+            {
+                dude.set_RS232(ComPort, BaudRate);
+            }
+
+            if (dude.open_Connection() != 0)
+            {
+                dude = null;
+                return GetCommError();
+            }
+
+            return CommunicationStatus.Empty;
+        }
 
         /// <summary>
         /// Closes the COM connection but keeps the object, so GetStatus does not reopen it.

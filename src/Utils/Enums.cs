@@ -8,4 +8,9 @@ namespace NorsaRia.Utils
     /// Numbering starts at 1, so a default value of 0 matches no member.
     /// </summary>
     public enum NonFiscalTextPosition { BeforeProducts = 1, BeforePayment = 2, BeforeClose = 3 }
+    public enum CommunicationErrorType { None, CommnuincationError, CommandError, BlockingError }
+    public enum CommunicationNextAction { Continue, Retry, Abort }
+    public enum CommunicationErrorContext { Status, FiscalReport, Monetary, BeginFiscal, FiscalText, PrintItem, Pay, EndFiscal }
+    public enum ConnectionType { RS232, LAN }
+    public enum CommunicationType { Fisier, FPrint, Web }
 }

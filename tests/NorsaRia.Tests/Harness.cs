@@ -1,0 +1,209 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using NorsaRia.GUI;
+using NorsaRia.Utils;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace NorsaRia.Tests
+{
+    /// <summary>
+    /// Sets what Program.Main sets before the licence check, and hosts forms on a UI thread of
+    /// their own, so that tests begin behind the licence check.
+    /// </summary>
+    internal static class Harness
+    {
+        public static string Folder;
+        public static string Journal;
+
+        /// <summary>
+        /// A temp folder as the program's folder, the log, settings written to NorsaRia.config.xml
+        /// and loaded again, the printer, and its serial read as Main reads it.
+        /// </summary>
+        public static void Start(Action<Settings> configure = null, bool openPrinter = true)
+        {
+            Folder = Path.Combine(Path.GetTempPath(), "norsaria-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Folder);
+            Journal = Path.Combine(Folder, "dude.txt");
+            Environment.SetEnvironmentVariable("DUDE_JOURNAL", Journal);
+            SetProgram("applicationPath", Folder);
+            SetProgram("formText", "NorsaRia - 1.0");
+            SetProgram("fiscalPrinter", null);
+            Program.FiscalSerial = null;
+            Program.Logger = new Logger();
+            SetProgram("settings", new Settings());
+            Program.LoadSettings();
+            var settings = Program.Settings;
+            settings.FiscalPrinter.ComPort = "COM1";
+            settings.GeneralSettings.DirectorCreareBonuri = Path.Combine(Folder, "in");
+            settings.GeneralSettings.DirectorMutareBonuri = Path.Combine(Folder, "out");
+            Directory.CreateDirectory(settings.GeneralSettings.DirectorCreareBonuri);
+            Directory.CreateDirectory(settings.GeneralSettings.DirectorMutareBonuri);
+            configure?.Invoke(settings);
+            Assert.True(Program.SaveSettings().IsValid);
+            Assert.True(Program.LoadSettings());
+            if (openPrinter)
+            {
+                SetProgram("fiscalPrinter", GenericFiscalPrinter.GetFiscalPrinterInstance("DATECS", Program.Settings.FiscalPrinter.ComPort, 115200));
+                Assert.False(Program.FiscalPrinter.GetDeviceInfo(false).HasError);
+            }
+        }
+
+        public static void SetProgram(string field, object value)
+        {
+            typeof(Program).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+        }
+
+        public static string[] Paper()
+        {
+            return File.Exists(Journal) ? File.ReadAllLines(Journal) : new string[0];
+        }
+
+        public static void PaperOut(bool outOfPaper)
+        {
+            var flag = Path.Combine(Folder, "dude.paperout");
+            if (outOfPaper)
+            {
+                File.WriteAllText(flag, string.Empty);
+            }
+            else
+            {
+                File.Delete(flag);
+            }
+        }
+
+        /// <summary>
+        /// Runs create on a new UI thread with a message loop, as Application.Run does.
+        /// behindLicence marks a form as already loaded (Mono's Form.is_loaded), so that showing it
+        /// does not run OnLoad's start-up again, as after the real start.
+        /// </summary>
+        public static T OnUiThread<T>(Func<T> create, bool behindLicence = true) where T : Form
+        {
+            T form = null;
+            var ready = new ManualResetEvent(false);
+            var thread = new Thread(() =>
+            {
+                form = create();
+                if (behindLicence)
+                {
+                    typeof(Form).GetField("is_loaded", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, true);
+                }
+                var handle = form.Handle;
+                ready.Set();
+                Application.Run();
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.IsBackground = true;
+            thread.Start();
+            ready.WaitOne();
+            return form;
+        }
+
+        public static MainForm MainForm(bool settingsLoaded = true, bool behindLicence = true)
+        {
+            return OnUiThread(() => new MainForm(settingsLoaded), behindLicence);
+        }
+
+        public static void Ui(Control control, Action action)
+        {
+            control.Invoke(new MethodInvoker(action));
+        }
+
+        public static T Ui<T>(Control control, Func<T> func)
+        {
+            return (T)control.Invoke(func);
+        }
+
+        /// <summary>
+        /// Calls a private handler of the form on its UI thread without waiting, as a click does;
+        /// a modal dialog it opens is then found with Dialog.
+        /// </summary>
+        public static void Click(Form form, string handler)
+        {
+            var method = form.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance);
+            form.BeginInvoke(new MethodInvoker(() => method.Invoke(form, new object[] { null, EventArgs.Empty })));
+        }
+
+        /// <summary>
+        /// Clicks a button without waiting, since the click may open a modal dialog.
+        /// </summary>
+        public static void Press(Button button)
+        {
+            button.BeginInvoke(new MethodInvoker(button.PerformClick));
+        }
+
+        /// <summary>
+        /// Shows a dialog made on the host's UI thread with ShowDialog and waits until it shows.
+        /// </summary>
+        public static Task<DialogResult> Modal<T>(Form host, Func<T> create, out T dialog) where T : Form
+        {
+            var made = Ui(host, create);
+            var result = new TaskCompletionSource<DialogResult>();
+            host.BeginInvoke(new MethodInvoker(() => result.SetResult(made.ShowDialog())));
+            Wait(() => made.Visible);
+            dialog = made;
+            return result.Task;
+        }
+
+        public static object Call(object target, string method, params object[] args)
+        {
+            return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
+        }
+
+        public static T Field<T>(object target, string field)
+        {
+            return (T)target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(target);
+        }
+
+        /// <summary>
+        /// Waits for an open modal form of type T; Harness.Answer finds message boxes.
+        /// </summary>
+        public static T Dialog<T>(Control ui, int seconds = 20) where T : Form
+        {
+            T found = null;
+            Wait(() => (found = Ui(ui, () => Application.OpenForms.Cast<Form>().OfType<T>().FirstOrDefault(f => f.Modal && f.Visible && !f.IsDisposed))) != null, seconds);
+            return found;
+        }
+
+        /// <summary>
+        /// Waits for a MessageBox, returns its text and closes it with the given answer.
+        /// </summary>
+        public static string Answer(Control ui, DialogResult answer = DialogResult.OK)
+        {
+            Form box = null;
+            Wait(() => (box = Ui(ui, () => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.Visible && !f.IsDisposed))) != null);
+            var text = Field<string>(box, "msgbox_text");
+            Ui(ui, () => box.DialogResult = answer);
+            Wait(() => box.IsDisposed || !box.Visible);
+            return text;
+        }
+
+        public static void Wait(Func<bool> condition, int seconds = 20)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                Assert.True(DateTime.UtcNow < end, "timed out");
+                Thread.Sleep(50);
+            }
+        }
+
+        public static void Close(Form form)
+        {
+            if (!form.IsDisposed)
+            {
+                Ui(form, () =>
+                {
+                    form.Dispose();
+                    Application.ExitThread();
+                });
+            }
+        }
+    }
+}
