@@ -1959,9 +1959,9 @@ namespace NorsaRia.Utils
                                 try
                                 {
                                     // The reply is read as four tab-separated fields. Field 0 is
-                                    // "1" while a fiscal receipt is open and "0" once it is
-                                    // closed. Field 2 is the receipt total and field 3 the paid
-                                    // amount, both in hundredths.
+                                    // the error code, field 1 is "1" while a fiscal receipt is
+                                    // open and "0" once it is closed. Field 2 is the receipt total
+                                    // and field 3 the paid amount, both in hundredths.
                                     AsyncStatus = GetFiscalTransactionStatus();
                                 }
                                 catch (Exception ex)
@@ -2060,7 +2060,7 @@ namespace NorsaRia.Utils
                                 else if (errorContext == CommunicationErrorContext.BeginFiscal)
                                 {
                                     // check fisical, must be opened
-                                    if (cfData[0] == "1")
+                                    if (cfData[1] == "1")
                                     {
                                         // The receipt is already open, so FISCAL_OPEN took effect
                                         // and is not repeated. A closed receipt makes the open get
@@ -2078,7 +2078,7 @@ namespace NorsaRia.Utils
                                 else if (errorContext == CommunicationErrorContext.EndFiscal)
                                 {
                                     //check fiscal is closed
-                                    if (cfData[0] == "0")
+                                    if (cfData[1] == "0")
                                     {
                                         // The receipt is already closed, so the close took effect
                                         // and is not repeated.

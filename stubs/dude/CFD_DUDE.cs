@@ -27,6 +27,7 @@ namespace dude
         private decimal _paid;
         private string _downloadPath;
         private byte[] _status = new byte[6];
+        private readonly string _paper = PaperFile();
 
         public int zRange_StartValue { get; set; }
         public int zRange_EndValue { get; set; }
@@ -89,7 +90,7 @@ namespace dude
                 return ERR_NOT_CONNECTED;
             }
 
-            string paper = PaperFile();
+            string paper = _paper;
             if (File.Exists(Path.Combine(Path.GetDirectoryName(paper), "dude.paperout")))
             {
                 SetStateBits();

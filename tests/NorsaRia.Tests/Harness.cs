@@ -80,8 +80,9 @@ namespace NorsaRia.Tests
 
         /// <summary>
         /// Runs create on a new UI thread with a message loop, as Application.Run does.
-        /// behindLicence marks a form as already loaded (Mono's Form.is_loaded), so that showing it
-        /// does not run OnLoad's start-up again, as after the real start.
+        /// behindLicence marks a form as already created and loaded (Mono's Control.is_created and
+        /// Form.is_loaded, with its controls created), so that showing it does not run OnLoad's
+        /// start-up again, as after the real start.
         /// </summary>
         public static T OnUiThread<T>(Func<T> create, bool behindLicence = true) where T : Form
         {
@@ -90,11 +91,16 @@ namespace NorsaRia.Tests
             var thread = new Thread(() =>
             {
                 form = create();
+                var handle = form.Handle;
                 if (behindLicence)
                 {
+                    typeof(Control).GetField("is_created", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, true);
                     typeof(Form).GetField("is_loaded", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, true);
+                    foreach (Control control in form.Controls)
+                    {
+                        control.CreateControl();
+                    }
                 }
-                var handle = form.Handle;
                 ready.Set();
                 Application.Run();
             });
@@ -182,6 +188,27 @@ namespace NorsaRia.Tests
             Ui(ui, () => box.DialogResult = answer);
             Wait(() => box.IsDisposed || !box.Visible);
             return text;
+        }
+
+        /// <summary>
+        /// Writes a ticket file into DirectorCreareBonuri and hands it to MainForm's watcher handler
+        /// on the UI thread, as the watcher does. Returns where the file is moved once printed.
+        /// </summary>
+        public static string Drop(MainForm main, string name, params string[] lines)
+        {
+            var folder = Program.Settings.GeneralSettings.DirectorCreareBonuri;
+            File.WriteAllLines(Path.Combine(folder, name), lines);
+            Ui(main, () => Call(main, "fileSystemWatcher_Created", main, new FileSystemEventArgs(WatcherChangeTypes.Created, folder, name)));
+            return Path.Combine(Program.Settings.GeneralSettings.DirectorMutareBonuri, name);
+        }
+
+        /// <summary>
+        /// The main window's error text once the window shows.
+        /// </summary>
+        public static string ShownErrors(MainForm main)
+        {
+            Wait(() => Ui(main, () => main.Visible && Field<Label>(main, "errorTextBox").Text != ""));
+            return Ui(main, () => Field<Label>(main, "errorTextBox").Text);
         }
 
         public static void Wait(Func<bool> condition, int seconds = 20)
