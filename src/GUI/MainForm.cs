@@ -176,6 +176,12 @@ namespace NorsaRia.GUI
                             Application.Exit();
                         }
                     }
+                    else if (Program.Settings.GeneralSettings.TipComunicatie == CommunicationType.Web)
+                    {
+                        norsaRiaWebServer = new WebServer(SendResponse, string.Format(CultureInfo.InvariantCulture,
+                                                          "http://localhost:{0}/", Program.Settings.GeneralSettings.PortWeb));
+                        norsaRiaWebServer.Run();
+                    }
                     updater.DoUpdate();
                 }  
                 
@@ -183,9 +189,34 @@ namespace NorsaRia.GUI
                          
         }
 
-        private void GetReportPeriodParameters()
+        /// <summary>
+        /// Reads the body of an FRP request, the fields of a ticket file's FRP line:
+        /// &lt;0|1&gt;;&lt;dd-MM-yy&gt;;&lt;dd-MM-yy&gt;. Returns the error message, or null.
+        /// </summary>
+        private string GetReportPeriodParameters(string periodParameters, out int reportType, out DateTime startDateTime,
+                                                 out DateTime endDateTime)
         {
-            
+            startDateTime = new DateTime();
+            endDateTime = new DateTime();
+            reportType = 0;
+            var lineParams = periodParameters.Trim().Split(';');
+            if (lineParams.Count() < 3)
+            {
+                return "Eroare format fisier";
+            }
+            if (!Int32.TryParse(lineParams[0], out reportType) || reportType < 0 || reportType > 1)
+            {
+                return "Eroare tip raport.Valorile permise sunt:\r\n0 - Raport scurt;\r\n1 - Raport detaliat.";
+            }
+            if (!DateTime.TryParseExact(lineParams[1], "dd-MM-yy", CultureInfo.InvariantCulture, DateTimeStyles.None, out startDateTime))
+            {
+                return "Valoarea introdusa pentru data de inceput nu este in formatul corect";
+            }
+            if (!DateTime.TryParseExact(lineParams[2], "dd-MM-yy", CultureInfo.InvariantCulture, DateTimeStyles.None, out endDateTime))
+            {
+                return "Valoarea introdusa pentru data de sfarsit nu este in formatul corect";
+            }
+            return null;
         }
         
         public string SendResponse(HttpListenerRequest request)
@@ -263,6 +294,20 @@ namespace NorsaRia.GUI
                                     using (var sr = new StreamReader(request.InputStream, request.ContentEncoding))
                                     {
                                         periodParameters = sr.ReadToEnd();
+                                    }
+                                    var periodError = GetReportPeriodParameters(periodParameters, out reportType,
+                                                                                out startDateTime, out endDateTime);
+                                    if (periodError != null)
+                                    {
+                                        if (Program.Settings.GeneralSettings.TipFormat == FormatType.XML)
+                                        {
+                                            return string.Format(CultureInfo.InvariantCulture,
+                                                                 "<raspuns><eroare>true</eroare><mesaje><mesaj>{0}</mesaj></mesaje></raspuns>",
+                                                                 periodError);
+                                        }
+                                        return string.Format(CultureInfo.InvariantCulture,
+                                                             "{{\"eroare\":true,\"mesaje\":[\"{0}\"]}}",
+                                                             periodError.Replace("\r\n", "\\r\\n"));
                                     }
                                 }
                             }
