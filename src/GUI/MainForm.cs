@@ -803,7 +803,7 @@ namespace NorsaRia.GUI
                         {
                             errors = string.Format(CultureInfo.InvariantCulture,
                                                    "Eroare tip discount {0}.\r\nValorile pentru tipul de discount sunt intre 0 si 3 inclusiv.",
-                                                   lineParams[2]);
+                                                   lineParams[1]);
                             return null;
                         }
                         var discountAmount = new decimal(0);
