@@ -221,8 +221,23 @@ namespace NorsaRia.Tests
             }
         }
 
+        /// <summary>
+        /// Lets a worker that still waits for the user go on as Renunta does, then closes the form
+        /// and ends its UI thread, so that no test leaves a thread behind.
+        /// </summary>
         public static void Close(Form form)
         {
+            var main = form as MainForm;
+            var end = DateTime.UtcNow.AddSeconds(20);
+            while (main != null && !main.IsDisposed && Field<bool>(main, "workerStarted") && DateTime.UtcNow < end)
+            {
+                if (Program.FiscalPrinter?.AsyncStatus != null)
+                {
+                    Program.FiscalPrinter.AsyncStatus.AsyncNextAction = CommunicationNextAction.Abort;
+                }
+                ThreadingHelper.WorkerThread.Set();
+                Thread.Sleep(50);
+            }
             if (!form.IsDisposed)
             {
                 Ui(form, () =>

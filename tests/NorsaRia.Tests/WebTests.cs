@@ -81,9 +81,12 @@ namespace NorsaRia.Tests
             var main = Serve(FormatType.JSON);
             var printed = Paper().Length;
             PaperOut(true);
-            // The printing thread stays blocked, waiting for a user answer that never comes.
             Assert.Equal(ErrorJson("Lipsa hartie."), Send("POST", "Z"));
             Assert.Equal(printed, Paper().Length);
+            // The printing thread waits for an answer from the main window: Renunta ends it.
+            Program.FiscalPrinter.AsyncStatus.AsyncNextAction = CommunicationNextAction.Abort;
+            ThreadingHelper.WorkerThread.Set();
+            Wait(() => Program.FiscalPrinter.AsyncStatus.AsyncCompleted);
             Close(main);
         }
 
