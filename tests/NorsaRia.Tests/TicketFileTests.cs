@@ -191,6 +191,19 @@ namespace NorsaRia.Tests
             Close(main);
         }
 
+        [Fact]
+        public void ErrorsAndPrinterAnswersAreWrittenToTheDaysLog()
+        {
+            Start();
+            var main = MainForm();
+            PaperOut(true);
+            Ui(main, () => Call(main, "statusButton_Click", null, EventArgs.Empty));
+            var log = File.ReadAllText(Path.Combine(Folder, "Log", DateTime.Now.ToString("dd.MM.yyyy") + ".txt"));
+            Assert.Contains("Errors:" + Environment.NewLine + "Lipsa hartie.", log);
+            Assert.Contains("Last command:INFO_STATUS:", log);
+            Close(main);
+        }
+
         /// <summary>
         /// A failed step is retried by the user; for the open and the close the printer's receipt
         /// state decides whether the step is sent again.
