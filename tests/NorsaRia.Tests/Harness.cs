@@ -14,7 +14,7 @@ using Xunit;
 namespace NorsaRia.Tests
 {
     /// <summary>
-    /// Sets what Program.Main sets before the licence check, and hosts forms on a UI thread of
+    /// Sets what Program.Main sets before the licence check, and hosts forms on the UI thread,
     /// their own, so that tests begin behind the licence check.
     /// </summary>
     internal static class Harness
@@ -78,19 +78,38 @@ namespace NorsaRia.Tests
             }
         }
 
+        private static Control uiThread;
+
         /// <summary>
-        /// Runs create on a new UI thread with a message loop, as Application.Run does.
-        /// behindLicence marks a form as already created and loaded (Mono's Control.is_created and
-        /// Form.is_loaded, with its controls created), so that showing it does not run OnLoad's
-        /// start-up again, as after the real start.
+        /// Runs create on the UI thread, one for all tests with its message loop, as
+        /// Application.Run gives the program (Mono's X11 driver takes one UI thread). The loop
+        /// starts again after Application.Exit. behindLicence marks a form as already created and
+        /// loaded (Mono's Control.is_created and Form.is_loaded, with its controls created), so
+        /// that showing it does not run OnLoad's start-up again, as after the real start.
         /// </summary>
         public static T OnUiThread<T>(Func<T> create, bool behindLicence = true) where T : Form
         {
-            T form = null;
-            var ready = new ManualResetEvent(false);
-            var thread = new Thread(() =>
+            if (uiThread == null)
             {
-                form = create();
+                var ready = new ManualResetEvent(false);
+                var thread = new Thread(() =>
+                {
+                    uiThread = new Control();
+                    var created = uiThread.Handle;
+                    ready.Set();
+                    while (true)
+                    {
+                        Application.Run();
+                    }
+                });
+                thread.SetApartmentState(ApartmentState.STA);
+                thread.IsBackground = true;
+                thread.Start();
+                ready.WaitOne();
+            }
+            return Ui(uiThread, () =>
+            {
+                var form = create();
                 var handle = form.Handle;
                 if (behindLicence)
                 {
@@ -101,14 +120,8 @@ namespace NorsaRia.Tests
                         control.CreateControl();
                     }
                 }
-                ready.Set();
-                Application.Run();
+                return form;
             });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.IsBackground = true;
-            thread.Start();
-            ready.WaitOne();
-            return form;
         }
 
         public static MainForm MainForm(bool settingsLoaded = true, bool behindLicence = true)
@@ -222,8 +235,8 @@ namespace NorsaRia.Tests
         }
 
         /// <summary>
-        /// Lets a worker that still waits for the user go on as Renunta does, then closes the form
-        /// and ends its UI thread, so that no test leaves a thread behind.
+        /// Lets a worker that still waits for the user go on as Renunta does, then closes the form,
+        /// so that no test leaves a thread behind.
         /// </summary>
         public static void Close(Form form)
         {
@@ -240,11 +253,7 @@ namespace NorsaRia.Tests
             }
             if (!form.IsDisposed)
             {
-                Ui(form, () =>
-                {
-                    form.Dispose();
-                    Application.ExitThread();
-                });
+                Ui(form, form.Dispose);
             }
         }
     }
