@@ -55,16 +55,6 @@ namespace NorsaRia.GUI
         private void downloadButton_Click(object sender, EventArgs e)
         {
             var folder = folderTextBox.Text.Trim();
-            if (folder.Length == 0)
-            {
-                MessageBox.Show("Alegeti directorul de descarcare.", Program.FormText, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                return;
-            }
-            if (Program.FiscalPrinter == null)
-            {
-                MessageBox.Show("Casa de marcat nu este conectata.", Program.FormText, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                return;
-            }
             CommunicationStatus status;
             if (type == 1)
             {

@@ -237,11 +237,6 @@ namespace NorsaRia.GUI
         /// </summary>
         internal void LoadLogo(string path)
         {
-            if (Program.FiscalPrinter == null)
-            {
-                MessageBox.Show("Casa de marcat nu este conectata.", Program.FormText, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                return;
-            }
             CommunicationStatus status;
             try
             {

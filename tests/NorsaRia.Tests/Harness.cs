@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -224,12 +225,12 @@ namespace NorsaRia.Tests
             return Ui(main, () => Field<Label>(main, "errorTextBox").Text);
         }
 
-        public static void Wait(Func<bool> condition, int seconds = 20)
+        public static void Wait(Func<bool> condition, int seconds = 20, [CallerLineNumber] int line = 0)
         {
             var end = DateTime.UtcNow.AddSeconds(seconds);
             while (!condition())
             {
-                Assert.True(DateTime.UtcNow < end, "timed out");
+                Assert.True(DateTime.UtcNow < end, "timed out waiting at line " + line);
                 Thread.Sleep(50);
             }
         }

@@ -299,14 +299,12 @@ namespace NorsaRia.Tests
         }
 
         [Fact]
-        public void AnafFormAsksForAFolderAndShowsThePrinterErrorForAMissingOne()
+        public void AnafFormShowsThePrinterErrorForAMissingFolder()
         {
             Start();
             var main = MainForm();
             Click(main, "anafZ_Click");
             var form = Dialog<AnafForm>(main);
-            Press(form.downloadButton);
-            Assert.Equal("Alegeti directorul de descarcare.", Answer(main));
             Ui(form, () => form.folderTextBox.Text = Path.Combine(Folder, "lipsa"));
             Press(form.downloadButton);
             Assert.Equal("Eroare scriere fisier.", Answer(main));
