@@ -25,50 +25,23 @@ namespace NorsaRia.Properties
             }
         }
 
-        internal static Bitmap Z
-        {
-            get { return Blank(); }
-        }
+        internal static Bitmap Z => Blank();
 
-        internal static Bitmap X
-        {
-            get { return Blank(); }
-        }
+        internal static Bitmap X => Blank();
 
-        internal static Bitmap itemGroups
-        {
-            get { return Blank(); }
-        }
+        internal static Bitmap itemGroups => Blank();
 
-        internal static Bitmap money
-        {
-            get { return Blank(); }
-        }
+        internal static Bitmap money => Blank();
 
-        internal static Bitmap fiscalPrinter
-        {
-            get { return Blank(); }
-        }
+        internal static Bitmap fiscalPrinter => Blank();
 
-        internal static Bitmap departament
-        {
-            get { return Blank(); }
-        }
+        internal static Bitmap departament => Blank();
 
-        internal static Bitmap generalSettings
-        {
-            get { return Blank(); }
-        }
+        internal static Bitmap generalSettings => Blank();
 
-        internal static Bitmap about
-        {
-            get { return Blank(); }
-        }
+        internal static Bitmap about => Blank();
 
-        internal static Bitmap exit
-        {
-            get { return Blank(); }
-        }
+        internal static Bitmap exit => Blank();
 
         // A new 32bpp ARGB bitmap is all zeros, i.e. fully transparent.
         private static Bitmap Blank()

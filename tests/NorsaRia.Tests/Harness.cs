@@ -166,7 +166,7 @@ namespace NorsaRia.Tests
             var made = Ui(host, create);
             var result = new TaskCompletionSource<DialogResult>();
             host.BeginInvoke(new MethodInvoker(() => result.SetResult(made.ShowDialog())));
-            Wait(() => made.Visible);
+            Wait(() => Ui(host, () => made.Visible && made.IsHandleCreated));
             dialog = made;
             return result.Task;
         }

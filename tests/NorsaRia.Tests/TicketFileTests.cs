@@ -182,9 +182,13 @@ namespace NorsaRia.Tests
             Wait(() => !Field<bool>(main, "workerStarted"));
             Drop(main, "bon3.txt", "BF;1;1;1;;;1;Ion", "P;Paine;X;2.50;1;0;0;1;BUC;;;;");
             ShownErrors(main);
-            Press(main.statusButton);
-            Wait(() => Paper().Last() == "J " && Ui(main, () => Field<Label>(main, "errorTextBox").Text) == "");
-            Assert.Equal("Bon fiscal deschis.", Comments(main));
+            Ui(main, () =>
+            {
+                main.statusButton.PerformClick();
+                Assert.Equal("J ", Paper().Last());
+                Assert.Equal("", Field<Label>(main, "errorTextBox").Text);
+                Assert.Equal("Bon fiscal deschis.", Field<Label>(main, "commentsTextBox").Text);
+            });
             Press(main.cancelBonButton);
             Wait(() => Paper().Last() == "< ");
             Wait(() => !Field<bool>(main, "workerStarted"));
