@@ -22,7 +22,7 @@ namespace NorsaRia.GUI
         private System.Windows.Forms.Label lanPortLabel;
         internal System.Windows.Forms.TextBox lanPortTextBox;
         private System.Windows.Forms.Label lungimeMaximaTextLabel;
-        internal System.Windows.Forms.TextBox lungimeMaximaTextTextBox;
+        internal System.Windows.Forms.NumericUpDown lungimeMaximaTextNumericUpDown;
         internal System.Windows.Forms.Button loadLogoButton;
         private System.Windows.Forms.GroupBox generalGroupBox;
         private System.Windows.Forms.Label tipComunicatieLabel;
@@ -42,9 +42,9 @@ namespace NorsaRia.GUI
         private System.Windows.Forms.Label textOperatorLabel;
         internal System.Windows.Forms.TextBox textOperatorTextBox;
         private System.Windows.Forms.Label codOperatorLabel;
-        internal System.Windows.Forms.TextBox codOperatorTextBox;
+        internal System.Windows.Forms.NumericUpDown codOperatorNumericUpDown;
         private System.Windows.Forms.Label parolaOperatorLabel;
-        internal System.Windows.Forms.TextBox parolaOperatorTextBox;
+        internal System.Windows.Forms.NumericUpDown parolaOperatorNumericUpDown;
         private System.Windows.Forms.Label portWebLabel;
         internal System.Windows.Forms.TextBox portWebTextBox;
         private System.Windows.Forms.Label coteTvaLabel;
@@ -73,7 +73,7 @@ namespace NorsaRia.GUI
             vitezaComTextBox.Text = fiscalPrinter.VitezaCom;
             lanIPTextBox.Text = fiscalPrinter.LanIP;
             lanPortTextBox.Text = fiscalPrinter.LanPort;
-            lungimeMaximaTextTextBox.Text = fiscalPrinter.LungimeMaximaText.ToString(CultureInfo.InvariantCulture);
+            lungimeMaximaTextNumericUpDown.Value = fiscalPrinter.LungimeMaximaText;
 
             var general = Program.Settings.GeneralSettings;
             tipComunicatieComboBox.SelectedItem = general.TipComunicatie;
@@ -83,8 +83,8 @@ namespace NorsaRia.GUI
             tipFormatComboBox.SelectedItem = general.TipFormat;
             textNumarBonTextBox.Text = general.TextNumarBon;
             textOperatorTextBox.Text = general.TextOperator;
-            codOperatorTextBox.Text = general.CodOperator.ToString(CultureInfo.InvariantCulture);
-            parolaOperatorTextBox.Text = general.ParolaOperator.ToString(CultureInfo.InvariantCulture);
+            codOperatorNumericUpDown.Value = general.CodOperator;
+            parolaOperatorNumericUpDown.Value = general.ParolaOperator;
             portWebTextBox.Text = general.PortWeb;
 
             FillGrid(coteTvaGrid, Program.Settings.CoteTva);
@@ -135,23 +135,9 @@ namespace NorsaRia.GUI
             return list;
         }
 
-        private static bool ReadInt(TextBox textBox, string name, List<string> errors, out int value)
-        {
-            if (int.TryParse(textBox.Text.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out value))
-            {
-                return true;
-            }
-            errors.Add(string.Format(CultureInfo.InvariantCulture, "{0} trebuie sa fie un numar intreg.", name));
-            return false;
-        }
-
         private void okButton_Click(object sender, EventArgs e)
         {
             var errors = new List<string>();
-            int lungimeMaximaText, codOperator, parolaOperator;
-            ReadInt(lungimeMaximaTextTextBox, "Lungime maxima text", errors, out lungimeMaximaText);
-            ReadInt(codOperatorTextBox, "Cod operator", errors, out codOperator);
-            ReadInt(parolaOperatorTextBox, "Parola operator", errors, out parolaOperator);
             string error;
             var coteTva = ReadGrid(coteTvaGrid, "Cote TVA", out error);
             if (error != null)
@@ -178,7 +164,7 @@ namespace NorsaRia.GUI
             fiscalPrinter.VitezaCom = vitezaComTextBox.Text.Trim();
             fiscalPrinter.LanIP = lanIPTextBox.Text.Trim();
             fiscalPrinter.LanPort = lanPortTextBox.Text.Trim();
-            fiscalPrinter.LungimeMaximaText = lungimeMaximaText;
+            fiscalPrinter.LungimeMaximaText = (int)lungimeMaximaTextNumericUpDown.Value;
 
             var general = Program.Settings.GeneralSettings;
             if (tipComunicatieComboBox.SelectedItem != null)
@@ -194,8 +180,8 @@ namespace NorsaRia.GUI
             }
             general.TextNumarBon = textNumarBonTextBox.Text;
             general.TextOperator = textOperatorTextBox.Text;
-            general.CodOperator = codOperator;
-            general.ParolaOperator = parolaOperator;
+            general.CodOperator = (int)codOperatorNumericUpDown.Value;
+            general.ParolaOperator = (int)parolaOperatorNumericUpDown.Value;
             general.PortWeb = portWebTextBox.Text.Trim();
 
             Program.Settings.CoteTva = coteTva;
@@ -336,7 +322,7 @@ namespace NorsaRia.GUI
             this.lanPortLabel = new System.Windows.Forms.Label();
             this.lanPortTextBox = new System.Windows.Forms.TextBox();
             this.lungimeMaximaTextLabel = new System.Windows.Forms.Label();
-            this.lungimeMaximaTextTextBox = new System.Windows.Forms.TextBox();
+            this.lungimeMaximaTextNumericUpDown = new System.Windows.Forms.NumericUpDown();
             this.loadLogoButton = new System.Windows.Forms.Button();
             this.generalGroupBox = new System.Windows.Forms.GroupBox();
             this.tipComunicatieLabel = new System.Windows.Forms.Label();
@@ -356,9 +342,9 @@ namespace NorsaRia.GUI
             this.textOperatorLabel = new System.Windows.Forms.Label();
             this.textOperatorTextBox = new System.Windows.Forms.TextBox();
             this.codOperatorLabel = new System.Windows.Forms.Label();
-            this.codOperatorTextBox = new System.Windows.Forms.TextBox();
+            this.codOperatorNumericUpDown = new System.Windows.Forms.NumericUpDown();
             this.parolaOperatorLabel = new System.Windows.Forms.Label();
-            this.parolaOperatorTextBox = new System.Windows.Forms.TextBox();
+            this.parolaOperatorNumericUpDown = new System.Windows.Forms.NumericUpDown();
             this.portWebLabel = new System.Windows.Forms.Label();
             this.portWebTextBox = new System.Windows.Forms.TextBox();
             this.coteTvaLabel = new System.Windows.Forms.Label();
@@ -402,10 +388,11 @@ namespace NorsaRia.GUI
             this.lanPortTextBox.Size = new System.Drawing.Size(150, 20);
             this.lanPortTextBox.TabIndex = 4;
             SetupLabel(this.lungimeMaximaTextLabel, "lungimeMaximaTextLabel", "Lungime maxima text", 10, 160);
-            this.lungimeMaximaTextTextBox.Location = new System.Drawing.Point(140, 157);
-            this.lungimeMaximaTextTextBox.Name = "lungimeMaximaTextTextBox";
-            this.lungimeMaximaTextTextBox.Size = new System.Drawing.Size(150, 20);
-            this.lungimeMaximaTextTextBox.TabIndex = 5;
+            this.lungimeMaximaTextNumericUpDown.Location = new System.Drawing.Point(140, 157);
+            this.lungimeMaximaTextNumericUpDown.Name = "lungimeMaximaTextNumericUpDown";
+            this.lungimeMaximaTextNumericUpDown.Maximum = 99999999;
+            this.lungimeMaximaTextNumericUpDown.Size = new System.Drawing.Size(150, 20);
+            this.lungimeMaximaTextNumericUpDown.TabIndex = 5;
             this.fiscalPrinterGroupBox.Controls.Add(this.tipConexiuneLabel);
             this.fiscalPrinterGroupBox.Controls.Add(this.tipConexiuneComboBox);
             this.fiscalPrinterGroupBox.Controls.Add(this.comPortLabel);
@@ -417,7 +404,7 @@ namespace NorsaRia.GUI
             this.fiscalPrinterGroupBox.Controls.Add(this.lanPortLabel);
             this.fiscalPrinterGroupBox.Controls.Add(this.lanPortTextBox);
             this.fiscalPrinterGroupBox.Controls.Add(this.lungimeMaximaTextLabel);
-            this.fiscalPrinterGroupBox.Controls.Add(this.lungimeMaximaTextTextBox);
+            this.fiscalPrinterGroupBox.Controls.Add(this.lungimeMaximaTextNumericUpDown);
             this.fiscalPrinterGroupBox.Location = new System.Drawing.Point(12, 12);
             this.fiscalPrinterGroupBox.Name = "fiscalPrinterGroupBox";
             this.fiscalPrinterGroupBox.Size = new System.Drawing.Size(300, 190);
@@ -489,15 +476,17 @@ namespace NorsaRia.GUI
             this.textOperatorTextBox.Size = new System.Drawing.Size(154, 20);
             this.textOperatorTextBox.TabIndex = 8;
             SetupLabel(this.codOperatorLabel, "codOperatorLabel", "Cod operator", 10, 214);
-            this.codOperatorTextBox.Location = new System.Drawing.Point(140, 211);
-            this.codOperatorTextBox.Name = "codOperatorTextBox";
-            this.codOperatorTextBox.Size = new System.Drawing.Size(154, 20);
-            this.codOperatorTextBox.TabIndex = 9;
+            this.codOperatorNumericUpDown.Location = new System.Drawing.Point(140, 211);
+            this.codOperatorNumericUpDown.Name = "codOperatorNumericUpDown";
+            this.codOperatorNumericUpDown.Maximum = 99999999;
+            this.codOperatorNumericUpDown.Size = new System.Drawing.Size(154, 20);
+            this.codOperatorNumericUpDown.TabIndex = 9;
             SetupLabel(this.parolaOperatorLabel, "parolaOperatorLabel", "Parola operator", 10, 241);
-            this.parolaOperatorTextBox.Location = new System.Drawing.Point(140, 238);
-            this.parolaOperatorTextBox.Name = "parolaOperatorTextBox";
-            this.parolaOperatorTextBox.Size = new System.Drawing.Size(154, 20);
-            this.parolaOperatorTextBox.TabIndex = 10;
+            this.parolaOperatorNumericUpDown.Location = new System.Drawing.Point(140, 238);
+            this.parolaOperatorNumericUpDown.Name = "parolaOperatorNumericUpDown";
+            this.parolaOperatorNumericUpDown.Maximum = 99999999;
+            this.parolaOperatorNumericUpDown.Size = new System.Drawing.Size(154, 20);
+            this.parolaOperatorNumericUpDown.TabIndex = 10;
             SetupLabel(this.portWebLabel, "portWebLabel", "Port web", 10, 268);
             this.portWebTextBox.Location = new System.Drawing.Point(140, 265);
             this.portWebTextBox.Name = "portWebTextBox";
@@ -520,9 +509,9 @@ namespace NorsaRia.GUI
             this.generalGroupBox.Controls.Add(this.textOperatorLabel);
             this.generalGroupBox.Controls.Add(this.textOperatorTextBox);
             this.generalGroupBox.Controls.Add(this.codOperatorLabel);
-            this.generalGroupBox.Controls.Add(this.codOperatorTextBox);
+            this.generalGroupBox.Controls.Add(this.codOperatorNumericUpDown);
             this.generalGroupBox.Controls.Add(this.parolaOperatorLabel);
-            this.generalGroupBox.Controls.Add(this.parolaOperatorTextBox);
+            this.generalGroupBox.Controls.Add(this.parolaOperatorNumericUpDown);
             this.generalGroupBox.Controls.Add(this.portWebLabel);
             this.generalGroupBox.Controls.Add(this.portWebTextBox);
             this.generalGroupBox.Location = new System.Drawing.Point(324, 12);

@@ -316,20 +316,16 @@ namespace NorsaRia.Tests
         }
 
         [Fact]
-        public void SettingsFormRefusesNonIntegerCodesAndStaysOpen()
+        public void SettingsFormRefusesANonIntegerCodeAndStaysOpen()
         {
             Start();
             var main = MainForm();
             var saved = File.ReadAllText(Program.SettingsPath);
             SettingsForm form;
             var result = Modal(main, () => new SettingsForm(), out form);
-            Ui(main, () =>
-            {
-                form.codOperatorTextBox.Text = "x";
-                form.coteTvaGrid.Rows[0].Cells[1].Value = "x";
-            });
+            Ui(main, () => form.coteTvaGrid.Rows[0].Cells[1].Value = "x");
             Press(form.okButton);
-            Assert.Equal("Cod operator trebuie sa fie un numar intreg.\r\nCote TVA: codul pentru 'A' trebuie sa fie un numar intreg.", Answer(main));
+            Assert.Equal("Cote TVA: codul pentru 'A' trebuie sa fie un numar intreg.", Answer(main));
             Assert.True(form.Visible);
             Assert.Equal(saved, File.ReadAllText(Program.SettingsPath));
             Press(form.cancelButton);
