@@ -14,6 +14,7 @@ namespace dude
         private const int ERR_FILE_WRITE = -107005;
         private const int ERR_SYNTAX = -112001;
         private const int ERR_PAPER_OUT = -112006;
+        private const int ERR_FISCAL_OPEN = -111047;
 
         private const string MODEL = "FP-SIM";
         private const string SERIAL = "DT000001";
@@ -138,6 +139,13 @@ namespace dude
                     }
                     _paid += amount;
                     break;
+                case 'F':
+                    // No cash in or out while a fiscal receipt is open.
+                    if (_fiscalOpen)
+                    {
+                        code = ERR_FISCAL_OPEN;
+                    }
+                    break;
                 case '8':
                     _fiscalOpen = false;
                     break;
@@ -165,8 +173,11 @@ namespace dude
             SetStateBits();
             if (code != 0)
             {
-                // Syntax error: status bit 0.0, nothing prints or changes.
-                _status[0] |= 0x01;
+                // A refused command prints and changes nothing; a syntax error also sets status bit 0.0.
+                if (code == ERR_SYNTAX)
+                {
+                    _status[0] |= 0x01;
+                }
                 answer = Field(code);
                 return code;
             }
