@@ -1717,9 +1717,9 @@ namespace NorsaRia.Utils
             if (response.HasError)
                 return response;
 
-            this.CashInOut(0, inMoneySum);
+            response = this.CashInOut(0, inMoneySum);
 
-            return CommunicationStatus.Empty;
+            return response;
         }
 
         public override CommunicationStatus ExtractMoneyFromCashRegister(decimal inMoneySum)

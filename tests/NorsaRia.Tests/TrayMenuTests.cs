@@ -83,6 +83,29 @@ namespace NorsaRia.Tests
         }
 
         [Fact]
+        public void CashInAndOutWithAReceiptLeftOpenShowTheRefusalAndPrintNothing()
+        {
+            Start();
+            var main = MainForm();
+            var moved = Drop(main, "bon.txt", "BF;1;1;1;;;1;Ion", "P;Paine;X;2.50;1;0;0;1;BUC;;;;");
+            ShownErrors(main);
+            Press(main.abortButton);
+            Wait(() => File.Exists(moved) && !Field<bool>(main, "workerStarted"));
+            var before = Paper().Length;
+            foreach (var handler in new[] { "cashIn_Click", "cashOut_Click" })
+            {
+                Click(main, handler);
+                var form = Dialog<MoneyForm>(main);
+                Ui(form, () => form.sumTextBox.Text = "10");
+                Press(form.okButton);
+                Assert.Equal("Bon fiscal deschis", Answer(main));
+                Wait(() => form.IsDisposed);
+            }
+            Assert.Equal(new[] { "J ", "J " }, Paper().Skip(before));
+            Close(main);
+        }
+
+        [Fact]
         public void AnafDownloadsByZAndByPeriodWriteTheirFiles()
         {
             Start();
