@@ -1718,7 +1718,7 @@ namespace NorsaRia.GUI
 
         public Uri UpdateXmlLocation
         {
-            get { return new Uri("http://updates.example/updates/norsaria/v1/update.xml"); }
+            get { return new Uri("https://updates.example/updates/norsaria/v1/update.xml"); }
         }
 
         public Form ContextForm
