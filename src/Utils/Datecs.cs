@@ -1247,13 +1247,13 @@ namespace NorsaRia.Utils
                                 curentSaleAmount = curentSaleAmount + Math.Round(aFiscalItem.ProductQuantity * aFiscalItem.UnitPrice - (aFiscalItem.ProductQuantity * aFiscalItem.UnitPrice * aFiscalItem.DiscountValue / 100), 2, MidpointRounding.AwayFromZero);
                                 break;
                             case FiscalItemDiscountType.DISCOUNT_VALUE:
-                                curentSaleAmount = curentSaleAmount + Math.Round(aFiscalItem.ProductQuantity * aFiscalItem.UnitPrice - aFiscalItem.DiscountValue);
+                                curentSaleAmount = curentSaleAmount + Math.Round(aFiscalItem.ProductQuantity * aFiscalItem.UnitPrice - Math.Sign(aFiscalItem.ProductQuantity) * aFiscalItem.DiscountValue, 2, MidpointRounding.AwayFromZero);
                                 break;
                             case FiscalItemDiscountType.SURCHARGE_PERCENT:
                                 curentSaleAmount = curentSaleAmount + Math.Round(aFiscalItem.ProductQuantity * aFiscalItem.UnitPrice + (aFiscalItem.ProductQuantity * aFiscalItem.UnitPrice * aFiscalItem.DiscountValue / 100), 2, MidpointRounding.AwayFromZero);
                                 break;
                             case FiscalItemDiscountType.SURCHARGE_VALUE:
-                                curentSaleAmount = curentSaleAmount + Math.Round(aFiscalItem.ProductQuantity * aFiscalItem.UnitPrice + aFiscalItem.DiscountValue);
+                                curentSaleAmount = curentSaleAmount + Math.Round(aFiscalItem.ProductQuantity * aFiscalItem.UnitPrice + Math.Sign(aFiscalItem.ProductQuantity) * aFiscalItem.DiscountValue, 2, MidpointRounding.AwayFromZero);
                                 break;
                             default:
                                 // With no discount the line is qty × price rounded to cents, so 3
@@ -1278,13 +1278,13 @@ namespace NorsaRia.Utils
                                     aFiscalItem.UnitPrice = -1 * Math.Round(aFiscalItem.UnitPrice - (aFiscalItem.UnitPrice * aFiscalItem.DiscountValue / 100), 2, MidpointRounding.AwayFromZero);
                                     break;
                                 case FiscalItemDiscountType.DISCOUNT_VALUE:
-                                    aFiscalItem.UnitPrice = -1 * Math.Round(aFiscalItem.UnitPrice - ((aFiscalItem.ProductQuantity * aFiscalItem.UnitPrice - aFiscalItem.DiscountValue) / aFiscalItem.ProductQuantity), 2, MidpointRounding.AwayFromZero);
+                                    aFiscalItem.UnitPrice = -1 * Math.Round(aFiscalItem.UnitPrice - (aFiscalItem.DiscountValue / aFiscalItem.ProductQuantity), 2, MidpointRounding.AwayFromZero);
                                     break;
                                 case FiscalItemDiscountType.SURCHARGE_PERCENT:
                                     aFiscalItem.UnitPrice = -1 * Math.Round(aFiscalItem.UnitPrice + (aFiscalItem.UnitPrice * aFiscalItem.DiscountValue / 100), 2, MidpointRounding.AwayFromZero);
                                     break;
                                 case FiscalItemDiscountType.SURCHARGE_VALUE:
-                                    aFiscalItem.UnitPrice = -1 * Math.Round(aFiscalItem.UnitPrice + ((aFiscalItem.ProductQuantity * aFiscalItem.UnitPrice + aFiscalItem.DiscountValue) / aFiscalItem.ProductQuantity), 2, MidpointRounding.AwayFromZero);
+                                    aFiscalItem.UnitPrice = -1 * Math.Round(aFiscalItem.UnitPrice + (aFiscalItem.DiscountValue / aFiscalItem.ProductQuantity), 2, MidpointRounding.AwayFromZero);
                                     break;
                                 default:
                                     aFiscalItem.UnitPrice = aFiscalItem.UnitPrice * -1;
@@ -1453,13 +1453,13 @@ namespace NorsaRia.Utils
                                         curentSale = curentSale + Math.Round(prod.Quantity * prod.Price - (prod.Quantity * prod.Price * lines[i + 1].Discount.Amount / 100), 2, MidpointRounding.AwayFromZero);
                                         break;
                                     case 4:
-                                        curentSale = curentSale + Math.Round(prod.Quantity * prod.Price - lines[i + 1].Discount.Amount);
+                                        curentSale = curentSale + Math.Round(prod.Quantity * prod.Price - Math.Sign(prod.Price) * lines[i + 1].Discount.Amount, 2, MidpointRounding.AwayFromZero);
                                         break;
                                     case 1:
                                         curentSale = curentSale + Math.Round(prod.Quantity * prod.Price + (prod.Quantity * prod.Price * lines[i + 1].Discount.Amount / 100), 2, MidpointRounding.AwayFromZero);
                                         break;
                                     case 3:
-                                        curentSale = curentSale + Math.Round(prod.Quantity * prod.Price + lines[i + 1].Discount.Amount);
+                                        curentSale = curentSale + Math.Round(prod.Quantity * prod.Price + Math.Sign(prod.Price) * lines[i + 1].Discount.Amount, 2, MidpointRounding.AwayFromZero);
                                         break;
                                 }
 
@@ -1474,13 +1474,13 @@ namespace NorsaRia.Utils
                                             prod.Price = -1 * Math.Round(Math.Abs(prod.Price) - (Math.Abs(prod.Price) * lines[i + 1].Discount.Amount / 100), 2, MidpointRounding.AwayFromZero);
                                             break;
                                         case 4:
-                                            prod.Price = -1 * Math.Round(Math.Abs(prod.Price) - ((prod.Quantity * Math.Abs(prod.Price) - lines[i + 1].Discount.Amount) / prod.Quantity), 2, MidpointRounding.AwayFromZero);
+                                            prod.Price = -1 * Math.Round(Math.Abs(prod.Price) - (lines[i + 1].Discount.Amount / prod.Quantity), 2, MidpointRounding.AwayFromZero);
                                             break;
                                         case 1:
                                             prod.Price = -1 * Math.Round(Math.Abs(prod.Price) + (Math.Abs(prod.Price) * lines[i + 1].Discount.Amount / 100), 2, MidpointRounding.AwayFromZero);
                                             break;
                                         case 3:
-                                            prod.Price = -1 * Math.Round(Math.Abs(prod.Price) + ((prod.Quantity * Math.Abs(prod.Price) + lines[i + 1].Discount.Amount) / prod.Quantity), 2, MidpointRounding.AwayFromZero);
+                                            prod.Price = -1 * Math.Round(Math.Abs(prod.Price) + (lines[i + 1].Discount.Amount / prod.Quantity), 2, MidpointRounding.AwayFromZero);
                                             break;
                                     }
 

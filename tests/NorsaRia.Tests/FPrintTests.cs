@@ -66,6 +66,19 @@ namespace NorsaRia.Tests
             var moved = Drop(main, "retur.txt", "S,1;Retur;-10;1;;1;1;;", "C;1;10", "T;");
             Wait(() => File.Exists(moved));
             Assert.Equal("1 Retur\t1\t-9\t1\t0\t\t1\tBUC\t", PrintedSince(from)[1]);
+            WaitIdle(main);
+
+            // A value discount comes off the refund; Continua sends a refused sale with a value
+            // discount again, since the printer's total lacks it.
+            from = Paper().Length;
+            Drop(main, "retur2.txt", "S,1;Retur;-10;2;;1;1;;", "C;3;1", "S,1;Paine;0.50;1;;1;7;;", "C;3;0.30", "T;");
+            Assert.StartsWith("Erroare de software sau parametri incorecti.", ShownErrors(main));
+            Assert.Equal("1 Retur\t1\t-9.5\t2\t0\t\t1\tBUC\t", PrintedSince(from).Last());
+            Ui(main, main.continueButton.PerformClick);
+            Assert.StartsWith("Erroare de software sau parametri incorecti.", ShownErrors(main));
+            Assert.Equal("1 Retur\t1\t-9.5\t2\t0\t\t1\tBUC\t", PrintedSince(from).Last(line => line != "L "));
+            Press(main.abortButton);
+            WaitIdle(main);
             Close(main);
         }
 

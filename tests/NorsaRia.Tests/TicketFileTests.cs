@@ -161,6 +161,26 @@ namespace NorsaRia.Tests
             Close(main);
         }
 
+        /// <summary>
+        /// A return line takes its value discount off the refund; after a refused sale with a value
+        /// discount, Continua sends the sale again, since the printer's total lacks it.
+        /// </summary>
+        [Fact]
+        public void ContinuaSendsARefusedSaleAgainAfterAReturnWithAValueDiscount()
+        {
+            Start();
+            var main = MainForm();
+            Drop(main, "retur.txt", "BF;1;1;1;;;1;Ion", "P;Retur;A;10;-2;4;1;1;BUC;;;;", "P;Paine;X;0.50;1;4;0.30;1;BUC;;;;");
+            Assert.StartsWith("Erroare de software sau parametri incorecti.", ShownErrors(main));
+            Assert.Equal("1 Retur\t1\t-9.5\t2\t0\t\t1\tBUC\t", Paper().Last());
+            Ui(main, main.continueButton.PerformClick);
+            Assert.StartsWith("Erroare de software sau parametri incorecti.", ShownErrors(main));
+            Assert.Equal("1 Retur\t1\t-9.5\t2\t0\t\t1\tBUC\t", Paper().Last(line => line != "J " && line != "L "));
+            Press(main.abortButton);
+            Wait(() => !Field<bool>(main, "workerStarted"));
+            Close(main);
+        }
+
         [Fact]
         public void RenuntaLeavesTheReceiptOpenAndInchideFortatClosesIt()
         {
