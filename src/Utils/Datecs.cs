@@ -1923,10 +1923,11 @@ namespace NorsaRia.Utils
 
                     if (AsyncStatus.AsyncNextAction == CommunicationNextAction.Retry)
                     {
-                        // After a NAK the connection is closed, paused for 500 ms and reopened
-                        // before anything is resent. If the close or the open fails, its status is
-                        // evaluated on the next pass instead of the command.
-                        if (_receiveCode == (byte)Receive.NAK)
+                        // After a NAK, or once a COM call that threw has dropped the driver, the
+                        // connection is closed, paused for 500 ms and reopened before anything is
+                        // resent. If the close or the open fails, its status is evaluated on the
+                        // next pass instead of the command.
+                        if (_receiveCode == (byte)Receive.NAK || dude == null)
                         {
                             AsyncStatus = CloseDriver();
                             if (AsyncStatus.HasError)
@@ -1944,6 +1945,8 @@ namespace NorsaRia.Utils
                                 continue;
                             }
                             if (logPrinterBytes) Program.Logger.WriteMessage(String.Format(CultureInfo.InvariantCulture, "Retry NAK close/open port"));
+                            // OpenDriver's status took the place of the user's answer, which stands.
+                            AsyncStatus.AsyncNextAction = CommunicationNextAction.Retry;
                         }
 
                         // Sale, payment, open and close steps must not be repeated if the printer

@@ -90,6 +90,21 @@ namespace NorsaRia.Tests
             Close(main);
         }
 
+        [Fact]
+        public void ContinuaAfterADriverCallThrewOpensTheDriverAgainAndPrints()
+        {
+            var main = Serve(FormatType.JSON);
+            // The paper file cannot be written while a folder stands in its place: the driver's call throws.
+            File.Delete(Journal);
+            Directory.CreateDirectory(Journal);
+            Assert.StartsWith("Eroare de comunicatie.", Json(Send("POST", "X")).Element("mesaje").Elements().First().Value);
+            Directory.Delete(Journal);
+            main.RunWorker(true, CommunicationNextAction.Retry);
+            Wait(() => Program.FiscalPrinter.AsyncStatus.AsyncCompleted);
+            Assert.Equal(new[] { "E X\t" }, Paper());
+            Close(main);
+        }
+
         /// <summary>
         /// Settings for web communication on a free port, the main form, and the web server started
         /// as MainForm.OnLoad starts it.
