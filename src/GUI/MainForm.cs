@@ -734,7 +734,7 @@ namespace NorsaRia.GUI
                         }
                         ticketType = TicketType.FPrint;
                         int number;
-                        if (!int.TryParse(lineParamsType[1], out number))
+                        if (lineParamsType.Count() < 2 || !int.TryParse(lineParamsType[1], out number))
                         {
                             errors = "Numarul logic al imprimantei nu este corect";
                             return null;
@@ -1178,7 +1178,7 @@ namespace NorsaRia.GUI
                                                                    textAlignType));
                         break;
                     case "T":
-                        if (
+                        if (lineParams.Count() < 2 ||
                             !decimal.TryParse(lineParams[1].Trim(), NumberStyles.Any, CultureInfo.InvariantCulture,
                                               out amountInReport))
                         {
@@ -1419,7 +1419,14 @@ namespace NorsaRia.GUI
         private void ProcessFilesCallBack(IAsyncResult result)
         {
             var action = (Action)result.AsyncState;
-            action.EndInvoke(result);
+            try
+            {
+                action.EndInvoke(result);
+            }
+            catch (Exception ex)
+            {
+                Program.Logger.WriteMessage(typeof(MainForm), "Error processing files", ex);
+            }
             workerStarted = false;
         }
 

@@ -129,6 +129,7 @@ namespace NorsaRia.Tests
             var cases = new[]
             {
                 new[] { "S,x;Paine;2.50;1;;1;1;;", "Numarul logic al imprimantei nu este corect" },
+                new[] { "S;Paine;2.50;1;;1;1;;", "Numarul logic al imprimantei nu este corect" },
                 new[] { "S,1;Paine;x;1;;1;1;;", "Pretul nu este in formatul corect" },
                 new[] { "C;7;5", "Eroare tip discount 7.\r\nValorile pentru tipul de discount sunt intre 0 si 3 inclusiv." },
             };

@@ -140,7 +140,7 @@ namespace NorsaRia.Tests
             Assert.Equal(3, ticket.Items[0].VatCode);
             Assert.Equal("BUC", ticket.Items[0].UmName);
             Assert.Equal(3, ticket.Payments.Single().PaymentCode);
-            File.WriteAllLines(file, new[] { "BF;1;1;1;;;7;Ana", "P;Apa;C;3;1;0;0;1;BUC;;;;" });
+            File.WriteAllLines(file, new[] { "BF;1;1;1;;;7;Ana", "P;Apa;C;3;1;0;0;1;BUC;;;;", "T" });
             Assert.Equal(0m, ((Ticket)Call(main, "ParseFile", file, null)).Payments.Single().Amount);
             Close(main);
         }
