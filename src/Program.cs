@@ -146,7 +146,9 @@ namespace NorsaRia
 			// throws.
 			try
 			{
-				Program.Logger.WriteMessage(DateTime.Now, typeof(Program), "ThreadExceptionHandler Error occured while executing program", e.Exception);
+				// No log yet while the update confirmation shows: Main creates the logger after it.
+				if (Program.Logger != null)
+					Program.Logger.WriteMessage(DateTime.Now, typeof(Program), "ThreadExceptionHandler Error occured while executing program", e.Exception);
 				MessageBox.Show(string.Format("Unexpected error: {0}", e.Exception.Message), Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
 				Application.Restart();
 			}

@@ -362,7 +362,7 @@ namespace NorsaRia.GUI
                             {
                                 sb += ",";
                             }
-                            sb += string.Format(CultureInfo.InvariantCulture, "\"{0}\"", e);
+                            sb += string.Format(CultureInfo.InvariantCulture, "\"{0}\"", e.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n"));
                             counter++;
                         }
                         return sb + "]}";
@@ -1740,6 +1740,14 @@ namespace NorsaRia.GUI
             if (disposing && components != null)
             {
                 components.Dispose();
+            }
+            if (disposing && trayIcon != null)
+            {
+                trayIcon.Dispose();
+            }
+            if (disposing && fileWatcher != null)
+            {
+                fileWatcher.Dispose();
             }
             base.Dispose(disposing);
         }

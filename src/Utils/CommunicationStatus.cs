@@ -210,9 +210,10 @@ namespace NorsaRia.Utils
         /// </summary>
         private void NotifyPropertyChanged(string info)
         {
-            if (this.PropertyChanged_Event != null)
+            PropertyChangedEventHandler handler = this.PropertyChanged_Event;
+            if (handler != null)
             {
-                this.PropertyChanged_Event(this, new PropertyChangedEventArgs(info));
+                handler(this, new PropertyChangedEventArgs(info));
             }
         }
 

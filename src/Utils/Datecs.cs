@@ -1051,6 +1051,10 @@ namespace NorsaRia.Utils
             if (!commandWriteResult)
                 return GetCommErrorStatus();
 
+            CommunicationStatus upper = GetErrorStatus();
+            if (upper.HasError)
+                return upper;
+
             commandWriteResult = this.WriteCommand(Command.DISPLAY_SHOW_LOWER_LINE, String.Format(CultureInfo.InvariantCulture, "{0}{1}", line2, _separator));
 
             if (!commandWriteResult)

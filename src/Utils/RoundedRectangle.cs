@@ -28,16 +28,19 @@ namespace NorsaRia.Utils
                 pen.Alignment = PenAlignment.Center;
                 GraphicsPath path = GetRoundRectPath(r, d);
                 pGraphics.DrawPath(pen, path);
+                path.Dispose();
 
                 for (int i = 1; i < width; i++)
                 {
                     r.Inflate(-1, 0);
                     path = GetRoundRectPath(r, d);
                     pGraphics.DrawPath(pen, path);
+                    path.Dispose();
 
                     r.Inflate(0, -1);
                     path = GetRoundRectPath(r, d);
                     pGraphics.DrawPath(pen, path);
+                    path.Dispose();
                 }
             }
             pGraphics.PageUnit = oldPageUnit;
