@@ -8,7 +8,7 @@ using static NorsaRia.Tests.Harness;
 namespace NorsaRia.Tests
 {
     /// <summary>
-    /// Job 6: FPrint files dropped in DirectorCreareBonuri, parsed by MainForm.ParseFPrintFile and
+    /// FPrint files dropped in DirectorCreareBonuri, parsed by MainForm.ParseFPrintFile and
     /// printed by the FPrint and FprintNonFiscal branches of Datecs.PrintTicket.
     /// </summary>
     public class FPrintTests

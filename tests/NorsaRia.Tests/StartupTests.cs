@@ -8,7 +8,7 @@ using static NorsaRia.Tests.Harness;
 namespace NorsaRia.Tests
 {
     /// <summary>
-    /// Jobs 1 to 3: settings, printer check and licence, as Program.Main and MainForm.OnLoad run them.
+    /// Settings, printer check and licence, as Program.Main and MainForm.OnLoad run them.
     /// </summary>
     public class StartupTests
     {

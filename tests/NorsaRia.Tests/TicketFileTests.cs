@@ -12,7 +12,7 @@ using static NorsaRia.Tests.Harness;
 namespace NorsaRia.Tests
 {
     /// <summary>
-    /// Jobs 5 and 7: ticket files through the watcher's handler, ParseFile and PrintTicket, and the
+    /// Ticket files through the watcher's handler, ParseFile and PrintTicket, and the
     /// main window's buttons.
     /// </summary>
     public class TicketFileTests

@@ -12,7 +12,7 @@ using static NorsaRia.Tests.Harness;
 namespace NorsaRia.Tests
 {
     /// <summary>
-    /// Jobs 8 to 13: the tray menu items, from MainForm's handlers through their forms to the
+    /// The tray menu items, from MainForm's handlers through their forms to the
     /// printer, then the checks of those forms.
     /// </summary>
     public class TrayMenuTests

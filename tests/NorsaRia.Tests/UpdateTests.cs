@@ -16,7 +16,7 @@ using static NorsaRia.Tests.Harness;
 namespace NorsaRia.Tests
 {
     /// <summary>
-    /// Job 4: MainForm's update check. The update address's host is reached through a proxy
+    /// MainForm's update check. The update address's host is reached through a proxy
     /// setting that points at a server on this machine, which answers the proxy's CONNECT itself
     /// and serves update.xml over TLS with a test certificate for updates.example that the test
     /// trusts.

@@ -15,7 +15,7 @@ using static NorsaRia.Tests.Harness;
 namespace NorsaRia.Tests
 {
     /// <summary>
-    /// Job 14: web communication. OnLoad stops at the licence check in a test, so each test starts
+    /// Web communication. OnLoad stops at the licence check in a test, so each test starts
     /// the WebServer as OnLoad does, with the main form's SendResponse, on a free port of its own.
     /// </summary>
     public class WebTests
