@@ -25,8 +25,8 @@ namespace NorsaRia.GUI
         private ContextMenuStrip trayMenu;
         private FileSystemWatcher fileWatcher;
         private Queue<string> fileList;
-        private GenericFiscalPrinter.PrintTicketDelegate d;
-        private IAsyncResult result;
+        private GenericFiscalPrinter.PrintTicketDelegate printTicket;
+        private IAsyncResult printTicketResult;
         private volatile bool workerStarted = false;
         private NorsaRiaUpdater updater;
         private WebServer norsaRiaWebServer;
@@ -247,13 +247,13 @@ namespace NorsaRia.GUI
             var lineNonFiscalItems = new List<NonFiscalItem>();
             var lineFPrintBf = new FPrintBF();
             var lineFPrintItems = new List<FPrintItem>();
-            var nonfPprintItems = new List<NonFiscalFprintItem>();
+            var nonFiscalFprintItems = new List<NonFiscalFprintItem>();
             var amountInReport = new decimal(0);
             var startDateTime = new DateTime();
             var endDateTime = new DateTime();
             var reportType = 0;
             var ticketType = TicketType.BonFiscal;
-            var ticketInto = DateTime.Now.ToString("ddMMyyyyHHmmss");
+            var ticketName = DateTime.Now.ToString("ddMMyyyyHHmmss");
             var anafData = new Anaf();
             ThreadingHelper.WorkerThread = new AutoResetEvent(false);
             ThreadingHelper.MainThread = new AutoResetEvent(false);
@@ -316,18 +316,18 @@ namespace NorsaRia.GUI
                 }
             }
 
-            var ticket = new Ticket(ticketInto, ticketType, amountInReport, reportType, startDateTime, endDateTime,
+            var ticket = new Ticket(ticketName, ticketType, amountInReport, reportType, startDateTime, endDateTime,
                                     lineBF, lineOperator, lineItems, lineFiscalPayments, lineFiscalDiscounts, lineBarCodes,
                                     lineNonFiscalTexts, lineBn, lineNonFiscalItems, lineFPrintBf, lineFPrintItems,
-                                    nonfPprintItems, anafData);
-            d = Program.FiscalPrinter.PrintTicket;
-            result = d.BeginInvoke(ticket, null, null);
+                                    nonFiscalFprintItems, anafData);
+            printTicket = Program.FiscalPrinter.PrintTicket;
+            printTicketResult = printTicket.BeginInvoke(ticket, null, null);
             while (true)
             {
                 ThreadingHelper.MainThread.WaitOne();
                 if (Program.FiscalPrinter.AsyncStatus.AsyncCompleted)
                 {
-                    var s = d.EndInvoke(result);
+                    var s = printTicket.EndInvoke(printTicketResult);
                     if (!s.HasError)
                     {
                         if (Program.Settings.GeneralSettings.TipFormat == FormatType.XML)
@@ -470,14 +470,14 @@ namespace NorsaRia.GUI
                         }
                         break;
                     }
-                    d = Program.FiscalPrinter.PrintTicket;
-                    result = d.BeginInvoke(ticket, null, null);
+                    printTicket = Program.FiscalPrinter.PrintTicket;
+                    printTicketResult = printTicket.BeginInvoke(ticket, null, null);
                     while (true)
                     {
                         ThreadingHelper.MainThread.WaitOne();
                         if (Program.FiscalPrinter.AsyncStatus.AsyncCompleted)
                         {
-                            var s = d.EndInvoke(result);
+                            var s = printTicket.EndInvoke(printTicketResult);
                             if (!s.HasError)
                             {
                                 HideMainForm();
@@ -589,7 +589,7 @@ namespace NorsaRia.GUI
             var lineNonFiscalItems = new List<NonFiscalItem>();
             var lineFPrintBf = new FPrintBF();
             var lineFPrintItems = new List<FPrintItem>();
-            var nonfPprintItems = new List<NonFiscalFprintItem>();
+            var nonFiscalFprintItems = new List<NonFiscalFprintItem>();
             var ticketType = TicketType.FPrint;
             var reportAmount = new decimal(0);
             var dateFrom = new DateTime();
@@ -888,7 +888,7 @@ namespace NorsaRia.GUI
                         }
                         else if (ticketType == TicketType.FprintNonFiscal)
                         {
-                            nonfPprintItems.Add(new NonFiscalFprintItem(new FPrintText(lineParameters)));
+                            nonFiscalFprintItems.Add(new NonFiscalFprintItem(new FPrintText(lineParameters)));
                         }
                         break;
 
@@ -909,7 +909,7 @@ namespace NorsaRia.GUI
             return new Ticket(file, ticketType, reportAmount, reportType, dateFrom, dateTo, lineBF, lineOperator,
                                 lineItems.OrderByDescending(i => i.ProductQuantity).ToList(), lineFiscalPayments,
                                 lineFiscalDiscounts, lineBarCodes, lineNonFiscalTexts, lineBn, lineNonFiscalItems,
-                                lineFPrintBf, lineFPrintItems, nonfPprintItems, anafData);
+                                lineFPrintBf, lineFPrintItems, nonFiscalFprintItems, anafData);
         }
 
         private Ticket ParseFile(string file, out string errors)
@@ -931,7 +931,7 @@ namespace NorsaRia.GUI
             var lineNonFiscalItems = new List<NonFiscalItem>();
             var lineFPrintBf = new FPrintBF();
             var lineFPrintItems = new List<FPrintItem>();
-            var nonfPprintItems = new List<NonFiscalFprintItem>();
+            var nonFiscalFprintItems = new List<NonFiscalFprintItem>();
             string lineError = null;
             decimal amountInReport = new decimal(0);
             var ticketType = TicketType.BonFiscal;
@@ -1307,7 +1307,7 @@ namespace NorsaRia.GUI
             }
             return new Ticket(file, ticketType, reportAmount, reportType, dateFrom, dateTo, lineBF, lineOperator,
                                 lineItems, lineFiscalPayments, lineFiscalDiscounts, lineBarCodes, lineNonFiscalTexts,
-                                lineBn, lineNonFiscalItems, lineFPrintBf, lineFPrintItems, nonfPprintItems, anafData);
+                                lineBn, lineNonFiscalItems, lineFPrintBf, lineFPrintItems, nonFiscalFprintItems, anafData);
         }
 
         private void MoveFile(Ticket tichet)
@@ -1685,7 +1685,7 @@ namespace NorsaRia.GUI
         {
             ClearErrors();
 
-            var status = Program.FiscalPrinter.CancelRecipt();
+            var status = Program.FiscalPrinter.CancelReceipt();
             PrintErrors(status);
             if (!status.HasError)
             {
