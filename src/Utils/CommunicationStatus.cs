@@ -137,11 +137,11 @@ namespace NorsaRia.Utils
         /// No listener can be attached yet, so the notifications raised by these setters reach
         /// nobody.
         /// </summary>
-        public CommunicationStatus(bool haserror, string[] errors, string[] waring, string[] comments)
+        public CommunicationStatus(bool haserror, string[] errors, string[] warnings, string[] comments)
         {
             this.HasError = haserror;
             this.Errors = errors;
-            this.Warnings = waring;
+            this.Warnings = warnings;
             this.Comments = comments;
         }
 

@@ -361,7 +361,7 @@ namespace NorsaRia.Utils
         /// ExecCommand calls it before a resend. From 32 it jumps to 255, which GetNextSequence
         /// turns back into 32 because 255 &gt; 124.
         /// </summary>
-        private void SetBakcSequence()
+        private void SetBackSequence()
         {
             if (sequenceNo == 32)
                 sequenceNo = 255;
@@ -1669,9 +1669,9 @@ namespace NorsaRia.Utils
             return response;
         }
 
-        public override CommunicationStatus CancelRecipt()
+        public override CommunicationStatus CancelReceipt()
         {
-            CommunicationStatus response = base.CancelRecipt();
+            CommunicationStatus response = base.CancelReceipt();
             response = this.CancelFiscal();
             return response;
         }
@@ -1901,8 +1901,8 @@ namespace NorsaRia.Utils
                             retryCount--;
                             AsyncStatus.AsyncNextAction = CommunicationNextAction.Retry;
                             if (logPrinterBytes) Program.Logger.WriteMessage(String.Format(CultureInfo.InvariantCulture, "Retry={0},seq={1},last_command={2}", retryCount, this.sequenceNo, AsyncStatus.LastCommand));
-                            // Steps the sequence back before the resend; see SetBakcSequence.
-                            this.SetBakcSequence();
+                            // Steps the sequence back before the resend; see SetBackSequence.
+                            this.SetBackSequence();
                             Thread.Sleep(300);
                             // continue in a do-while jumps to the condition. The condition sees
                             // Retry, so the next pass sends the command again.

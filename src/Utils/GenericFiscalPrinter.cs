@@ -189,7 +189,7 @@ namespace NorsaRia.Utils
             return null;
         }
 
-        public virtual CommunicationStatus CancelRecipt()
+        public virtual CommunicationStatus CancelReceipt()
         {
             return CommunicationStatus.Empty;
         }
