@@ -8,7 +8,6 @@ namespace NorsaRia.Utils
         private string[] _errors;
         private string[] _warnings;
         private string[] _comments;
-        private PropertyChangedEventHandler PropertyChanged_Event;
 
         private bool _HasError;
         private CommunicationErrorType _ErrorType;
@@ -170,47 +169,16 @@ namespace NorsaRia.Utils
             this.AsyncData = null;
             this.AsyncNextAction = CommunicationNextAction.Continue;
             this.AsyncErrorContext = CommunicationErrorContext.Status;
-            this.LastCommand = this.LastCommand;
         }
 
-        public event PropertyChangedEventHandler PropertyChanged
-        {
-            add
-            {
-                PropertyChangedEventHandler _eventHandler = this.PropertyChanged_Event;
-                PropertyChangedEventHandler _delegate;
-                // Lock-free subscribe: combine against a snapshot and publish only if the field
-                // still holds that snapshot; otherwise another thread changed it, so retry with
-                // the value CompareExchange returned.
-                do
-                {
-                    _delegate = _eventHandler;
-                    PropertyChangedEventHandler _combinedEventHandler = (PropertyChangedEventHandler)System.Delegate.Combine(_delegate, value);
-                    _eventHandler = System.Threading.Interlocked.CompareExchange(ref this.PropertyChanged_Event, _combinedEventHandler, _delegate);
-                }
-                while (_eventHandler != _delegate);
-            }
-            remove
-            {
-                // Same retry loop as add, so concurrent removals and additions are not lost.
-                PropertyChangedEventHandler _eventHandler = this.PropertyChanged_Event;
-                PropertyChangedEventHandler _delegate;
-                do
-                {
-                    _delegate = _eventHandler;
-                    PropertyChangedEventHandler _removedEventHandler = (PropertyChangedEventHandler)System.Delegate.Remove(_delegate, value);
-                    _eventHandler = System.Threading.Interlocked.CompareExchange(ref this.PropertyChanged_Event, _removedEventHandler, _delegate);
-                }
-                while (_eventHandler != _delegate);
-            }
-        }
+        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// Listeners run synchronously on the thread that set the property.
         /// </summary>
         private void NotifyPropertyChanged(string info)
         {
-            PropertyChangedEventHandler handler = this.PropertyChanged_Event;
+            PropertyChangedEventHandler handler = this.PropertyChanged;
             if (handler != null)
             {
                 handler(this, new PropertyChangedEventArgs(info));
