@@ -82,15 +82,15 @@ namespace NorsaRia.Utils
         {
             switch (repType)
             {
-                case Utils.Datecs.FiscalReportType.X:
+                case FiscalReportType.X:
                     return "X";
-                case Utils.Datecs.FiscalReportType.Z:
+                case FiscalReportType.Z:
                     return "Z";
-                case Utils.Datecs.FiscalReportType.ECR:
+                case FiscalReportType.ECR:
                     return "E";
-                case Utils.Datecs.FiscalReportType.DEPARTMENTS:
+                case FiscalReportType.DEPARTMENTS:
                     return "D";
-                case Utils.Datecs.FiscalReportType.ITEM_GROUPS:
+                case FiscalReportType.ITEM_GROUPS:
                     return "G";
                 default:
                     return "X";
@@ -429,14 +429,14 @@ namespace NorsaRia.Utils
         }
 
         /// <summary>
-        /// Assumed reply layout: data starts at offset 9 and ends at the last 0x04 (Receive.SEP),
+        /// Assumed reply layout: data starts at offset 9 and ends at the last Receive.SEP (0x04),
         /// followed by the six status bytes. Without SEP the previous currentdata and status stay
         /// as they were. If SEP sits before offset 9, or fewer than six bytes follow it, GetRange
         /// or Array.Copy throws.
         /// </summary>
         private void GetDataFromCommand()
         {
-            int endData = this.readCommand.LastIndexOf(4);
+            int endData = this.readCommand.LastIndexOf((byte)Receive.SEP);
             if (endData > -1)
             {
                 this.currentdata = Encoding.ASCII.GetString(this.readCommand.GetRange(9, endData - 9).ToArray());
@@ -887,7 +887,7 @@ namespace NorsaRia.Utils
 
             string data = string.Format(CultureInfo.InvariantCulture, "{0}{8}{1}{8}{2}{8}{3}{8}{4}{8}{5}{8}{6}{8}{7}{8}"
                 , pluName.Truncate(this.maxFiscalTextLength), vat, price, qty, (int)discType
-                , ((int)discType == 0) ? String.Empty : discVal.ToString(CultureInfo.InvariantCulture)
+                , (discType == FiscalItemDiscountType.NO_DISCOUNT) ? String.Empty : discVal.ToString(CultureInfo.InvariantCulture)
                 , dep, um.Truncate(6), _separator);
 
             bool commandWriteResult = this.WriteCommand(Command.FISCAL_SALE, data);
@@ -1224,7 +1224,7 @@ namespace NorsaRia.Utils
                     {
                         if (ExecCommand(() => PrintFreeFiscalText(string.Format(CultureInfo.InvariantCulture, "{0}{1}", Program.Settings.GeneralSettings.TextOperator, ticket.Operator.Nume), false, false, false, false, NonFiscalTextAlignment.LEFT), null, null, CommunicationErrorContext.FiscalText, 0) == CommunicationNextAction.Abort) { goto FIN; }
                     }
-                    foreach (BFNonFiscalText nonFiscalText in ticket.BfNonFiscalTexts.Where(nf => nf.Position == 1))
+                    foreach (BFNonFiscalText nonFiscalText in ticket.BfNonFiscalTexts.Where(nf => nf.Position == (int)NonFiscalTextPosition.BeforeProducts))
                     {
                         foreach (string item in nonFiscalText.Text.Split(maxFreeTextLength))
                         {
@@ -1333,7 +1333,7 @@ namespace NorsaRia.Utils
                         if (ExecCommand(() => PrintSubTotal(false, false, (FiscalItemDiscountType)disc.DiscountType, disc.DiscountValue), null, null, CommunicationErrorContext.FiscalText, 0) == CommunicationNextAction.Abort) { goto FIN; }
                     }
 
-                    foreach (BFNonFiscalText nonFiscalText in ticket.BfNonFiscalTexts.Where(nf => nf.Position == 2))
+                    foreach (BFNonFiscalText nonFiscalText in ticket.BfNonFiscalTexts.Where(nf => nf.Position == (int)NonFiscalTextPosition.BeforePayment))
                     {
                         foreach (string item in nonFiscalText.Text.Split(maxFreeTextLength))
                         {
@@ -1374,7 +1374,7 @@ namespace NorsaRia.Utils
                         }
                     }
 
-                    foreach (BFNonFiscalText nonFiscalText in ticket.BfNonFiscalTexts.Where(nf => nf.Position == 3))
+                    foreach (BFNonFiscalText nonFiscalText in ticket.BfNonFiscalTexts.Where(nf => nf.Position == (int)NonFiscalTextPosition.BeforeClose))
                     {
                         foreach (string item in nonFiscalText.Text.Split(maxFreeTextLength))
                         {
@@ -1451,18 +1451,18 @@ namespace NorsaRia.Utils
                             // value discount.
                             if (i + 1 <= lines.Count - 1 && lines[i + 1].Discount != null)
                             {
-                                switch (lines[i + 1].Discount.Tip)
+                                switch ((FiscalItemDiscountType)lines[i + 1].Discount.Tip)
                                 {
-                                    case 2:
+                                    case FiscalItemDiscountType.DISCOUNT_PERCENT:
                                         curentSale = curentSale + Math.Round(prod.Quantity * prod.Price - (prod.Quantity * prod.Price * lines[i + 1].Discount.Amount / 100), 2, MidpointRounding.AwayFromZero);
                                         break;
-                                    case 4:
+                                    case FiscalItemDiscountType.DISCOUNT_VALUE:
                                         curentSale = curentSale + Math.Round(prod.Quantity * prod.Price - Math.Sign(prod.Price) * lines[i + 1].Discount.Amount, 2, MidpointRounding.AwayFromZero);
                                         break;
-                                    case 1:
+                                    case FiscalItemDiscountType.SURCHARGE_PERCENT:
                                         curentSale = curentSale + Math.Round(prod.Quantity * prod.Price + (prod.Quantity * prod.Price * lines[i + 1].Discount.Amount / 100), 2, MidpointRounding.AwayFromZero);
                                         break;
-                                    case 3:
+                                    case FiscalItemDiscountType.SURCHARGE_VALUE:
                                         curentSale = curentSale + Math.Round(prod.Quantity * prod.Price + Math.Sign(prod.Price) * lines[i + 1].Discount.Amount, 2, MidpointRounding.AwayFromZero);
                                         break;
                                 }
@@ -1472,18 +1472,18 @@ namespace NorsaRia.Utils
                                 // sent as −9.
                                 if (prod.Price < 0)
                                 {
-                                    switch (lines[i + 1].Discount.Tip)
+                                    switch ((FiscalItemDiscountType)lines[i + 1].Discount.Tip)
                                     {
-                                        case 2:
+                                        case FiscalItemDiscountType.DISCOUNT_PERCENT:
                                             prod.Price = -1 * Math.Round(Math.Abs(prod.Price) - (Math.Abs(prod.Price) * lines[i + 1].Discount.Amount / 100), 2, MidpointRounding.AwayFromZero);
                                             break;
-                                        case 4:
+                                        case FiscalItemDiscountType.DISCOUNT_VALUE:
                                             prod.Price = -1 * Math.Round(Math.Abs(prod.Price) - (lines[i + 1].Discount.Amount / prod.Quantity), 2, MidpointRounding.AwayFromZero);
                                             break;
-                                        case 1:
+                                        case FiscalItemDiscountType.SURCHARGE_PERCENT:
                                             prod.Price = -1 * Math.Round(Math.Abs(prod.Price) + (Math.Abs(prod.Price) * lines[i + 1].Discount.Amount / 100), 2, MidpointRounding.AwayFromZero);
                                             break;
-                                        case 3:
+                                        case FiscalItemDiscountType.SURCHARGE_VALUE:
                                             prod.Price = -1 * Math.Round(Math.Abs(prod.Price) + (lines[i + 1].Discount.Amount / prod.Quantity), 2, MidpointRounding.AwayFromZero);
                                             break;
                                     }
@@ -1523,21 +1523,21 @@ namespace NorsaRia.Utils
                             {
                                 if (i + 1 <= lines.Count - 1 && lines[i + 1].Discount != null)
                                 {
-                                    switch (lines[i + 1].Discount.Tip)
+                                    switch ((FiscalItemDiscountType)lines[i + 1].Discount.Tip)
                                     {
-                                        case 2:
+                                        case FiscalItemDiscountType.DISCOUNT_PERCENT:
                                             // curentSale follows the subtotal discount so that
                                             // item retries after it compare against the reduced
                                             // total. Example: 200 with Tip 2 and 5 becomes 190.
                                             curentSale = curentSale - Math.Round(curentSale * lines[i + 1].Discount.Amount / 100, 2, MidpointRounding.AwayFromZero);
                                             break;
-                                        case 4:
+                                        case FiscalItemDiscountType.DISCOUNT_VALUE:
                                             curentSale = curentSale - lines[i + 1].Discount.Amount;
                                             break;
-                                        case 1:
+                                        case FiscalItemDiscountType.SURCHARGE_PERCENT:
                                             curentSale = curentSale + Math.Round(curentSale * lines[i + 1].Discount.Amount / 100, 2, MidpointRounding.AwayFromZero);
                                             break;
-                                        case 3:
+                                        case FiscalItemDiscountType.SURCHARGE_VALUE:
                                             curentSale = curentSale + lines[i + 1].Discount.Amount;
                                             break;
                                     }
@@ -1684,7 +1684,7 @@ namespace NorsaRia.Utils
             if (response.HasError)
                 return response;
 
-            response = this.FiscalMemoryReport(Datecs.FiscalMemoryReportType.SHORT, inStartDate, inStopDate);
+            response = this.FiscalMemoryReport(FiscalMemoryReportType.SHORT, inStartDate, inStopDate);
             return response;
         }
 
@@ -1699,14 +1699,14 @@ namespace NorsaRia.Utils
             if (response.HasError)
                 return response;
 
-            FiscalMemoryReportType tip = Datecs.FiscalMemoryReportType.SHORT;
+            FiscalMemoryReportType tip = FiscalMemoryReportType.SHORT;
             switch (reportType)
             {
                 case 0:
-                    tip = Datecs.FiscalMemoryReportType.SHORT;
+                    tip = FiscalMemoryReportType.SHORT;
                     break;
                 case 1:
-                    tip = Datecs.FiscalMemoryReportType.DETAILED;
+                    tip = FiscalMemoryReportType.DETAILED;
                     break;
             }
             response = this.FiscalMemoryReport(tip, inStartDate, inStopDate);
@@ -2309,10 +2309,10 @@ namespace NorsaRia.Utils
             STAMP_OPERATIONS = (byte)'\u007F',
             EXPORT_XML = (byte)'\u0080',
             SWITCH_PRINTER_MODE = (byte)'\u0095',
-            LOAD_LOGO = (byte)202,
-            LOAD_STAMP = (byte)203,
+            LOAD_LOGO = 202,
+            LOAD_STAMP = 203,
             SERVICE_OPERATIONS = (byte)'\u00FD',
-            GET_SET_PARAMETERS = (byte)0xFF,
+            GET_SET_PARAMETERS = 0xFF,
         }
 
         public enum FiscalReportType { X = 0, Z = 1, ECR = 2, DEPARTMENTS = 3, ITEM_GROUPS = 4 };
@@ -2327,14 +2327,14 @@ namespace NorsaRia.Utils
         /// </summary>
         private enum Receive : byte
         {
-            BEG = (byte)0x01,
-            TER = (byte)0x03,
-            SEP = (byte)0x04,
-            END = (byte)0x05,
-            NAK = (byte)0x15,
-            SYN = (byte)0x16,
-            BLK = (byte)0x17,
-            SER = (byte)0x18,
+            BEG = 0x01,
+            TER = 0x03,
+            SEP = 0x04,
+            END = 0x05,
+            NAK = 0x15,
+            SYN = 0x16,
+            BLK = 0x17,
+            SER = 0x18,
         }
         #endregion
         public Dictionary<int, String> ErrorCodes
