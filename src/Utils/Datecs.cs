@@ -397,8 +397,7 @@ namespace NorsaRia.Utils
                 return false;
 
             int num = 0;
-            byte[] tosum = this.readCommand.ToArray();
-            foreach (int value in tosum)
+            foreach (int value in this.readCommand)
             {
                 num += value;
             }
@@ -514,8 +513,7 @@ namespace NorsaRia.Utils
             if (!commandWriteResult)
                 return GetCommErrorStatus();
 
-            CommunicationStatus reply = GetErrorStatus();
-            return reply;
+            return GetErrorStatus();
         }
 
         public CommunicationStatus GetDateTime()
@@ -525,8 +523,7 @@ namespace NorsaRia.Utils
             if (!commandWriteResult)
                 return GetCommErrorStatus();
 
-            CommunicationStatus reply = GetErrorStatus();
-            return reply;
+            return GetErrorStatus();
         }
 
         public CommunicationStatus GetActiveVatRates()
@@ -536,8 +533,7 @@ namespace NorsaRia.Utils
             if (!commandWriteResult)
                 return GetCommErrorStatus();
 
-            CommunicationStatus reply = GetErrorStatus();
-            return reply;
+            return GetErrorStatus();
         }
 
         /// <summary>
@@ -576,8 +572,7 @@ namespace NorsaRia.Utils
 
             CommunicationStatus reply = GetErrorStatus();
             // Status comments are dropped; errors and warnings are kept.
-            var comments = new List<string>();
-            reply.Comments = comments.ToArray();
+            reply.Comments = new string[] { };
             return reply;
         }
 
@@ -589,8 +584,7 @@ namespace NorsaRia.Utils
             if (!commandWriteResult)
                 return GetCommErrorStatus();
 
-            CommunicationStatus reply = GetErrorStatus();
-            return reply;
+            return GetErrorStatus();
         }
         /// <summary>
         /// Sends DEVICE_INFO with parameter 1 and stores the third tab-separated field as
@@ -788,8 +782,7 @@ namespace NorsaRia.Utils
             if (!commandWriteResult)
                 return GetCommErrorStatus();
 
-            CommunicationStatus reply = GetErrorStatus();
-            return reply;
+            return GetErrorStatus();
         }
 
         public CommunicationStatus GetFiscalTransactionStatus()
@@ -799,8 +792,7 @@ namespace NorsaRia.Utils
             if (!commandWriteResult)
                 return GetCommErrorStatus();
 
-            CommunicationStatus reply = GetErrorStatus();
-            return reply;
+            return GetErrorStatus();
         }
 
         #endregion
@@ -861,8 +853,7 @@ namespace NorsaRia.Utils
             if (!commandWriteResult)
                 return GetCommErrorStatus();
 
-            CommunicationStatus reply = GetErrorStatus();
-            return reply;
+            return GetErrorStatus();
         }
 
         /// <summary>
@@ -894,8 +885,7 @@ namespace NorsaRia.Utils
             if (!commandWriteResult)
                 return GetCommErrorStatus();
 
-            CommunicationStatus reply = GetErrorStatus();
-            return reply;
+            return GetErrorStatus();
         }
 
         public enum FiscalPaymentType
@@ -926,8 +916,7 @@ namespace NorsaRia.Utils
             if (!commandWriteResult)
                 return GetCommErrorStatus();
 
-            CommunicationStatus reply = GetErrorStatus();
-            return reply;
+            return GetErrorStatus();
         }
 
         public CommunicationStatus EndFiscal()
@@ -936,8 +925,7 @@ namespace NorsaRia.Utils
 
             if (!commandWriteResult)
                 return GetCommErrorStatus();
-            CommunicationStatus reply = GetErrorStatus();
-            return reply;
+            return GetErrorStatus();
         }
 
         public CommunicationStatus GetDiagInfo(bool withFirmwareChecksum)
@@ -947,8 +935,7 @@ namespace NorsaRia.Utils
 
             if (!commandWriteResult)
                 return GetCommErrorStatus();
-            CommunicationStatus reply = GetErrorStatus();
-            return reply;
+            return GetErrorStatus();
         }
 
         public CommunicationStatus CancelFiscal()
@@ -958,8 +945,7 @@ namespace NorsaRia.Utils
 
             if (!commandWriteResult)
                 return GetCommErrorStatus();
-            CommunicationStatus reply = GetErrorStatus();
-            return reply;
+            return GetErrorStatus();
         }
 
         public enum LineSeparator { MINUS = 1, MINUS_SPACE = 2, EQUAL = 3 };
@@ -970,8 +956,7 @@ namespace NorsaRia.Utils
             if (!commandWriteResult)
                 return GetCommErrorStatus();
 
-            CommunicationStatus reply = GetErrorStatus();
-            return reply;
+            return GetErrorStatus();
         }
 
         public enum FiscalMemoryReportType { SHORT = 0, DETAILED = 1, FILE_SHORT = 10, FILE_DETAILED = 11 };
@@ -993,8 +978,7 @@ namespace NorsaRia.Utils
                 return GetCommErrorStatus();
             }
 
-            CommunicationStatus reply = GetErrorStatus();
-            return reply;
+            return GetErrorStatus();
         }
 
         /// <summary>
@@ -1012,8 +996,7 @@ namespace NorsaRia.Utils
                 return GetCommErrorStatus();
             }
 
-            CommunicationStatus reply = GetErrorStatus();
-            return reply;
+            return GetErrorStatus();
         }
         #endregion
 
@@ -1025,8 +1008,7 @@ namespace NorsaRia.Utils
             if (!commandWriteResult)
                 return GetCommErrorStatus();
 
-            CommunicationStatus reply = GetErrorStatus();
-            return reply;
+            return GetErrorStatus();
         }
 
         /// <summary>
@@ -1044,9 +1026,7 @@ namespace NorsaRia.Utils
                 }
             }
 
-            bool commandWriteResult = false;
-
-            commandWriteResult = this.WriteCommand(Command.DISPLAY_SHOW_UPPER_LINE, String.Format(CultureInfo.InvariantCulture, "{0}{1}", line1, _separator));
+            bool commandWriteResult = this.WriteCommand(Command.DISPLAY_SHOW_UPPER_LINE, String.Format(CultureInfo.InvariantCulture, "{0}{1}", line1, _separator));
 
             if (!commandWriteResult)
                 return GetCommErrorStatus();
@@ -1060,8 +1040,7 @@ namespace NorsaRia.Utils
             if (!commandWriteResult)
                 return GetCommErrorStatus();
 
-            CommunicationStatus reply = GetErrorStatus();
-            return reply;
+            return GetErrorStatus();
         }
         #endregion
 
@@ -1075,16 +1054,14 @@ namespace NorsaRia.Utils
             bool commandWriteResult = this.WriteCommand(Command.NONFISCAL_OPEN, String.Format(CultureInfo.InvariantCulture, "{0}{1}", (header) ? 0 : 1, _separator));
             if (!commandWriteResult)
                 return GetCommErrorStatus();
-            CommunicationStatus reply = GetErrorStatus();
-            return reply;
+            return GetErrorStatus();
         }
         public CommunicationStatus EndNonFiscal(bool footer)
         {
             bool commandWriteResult = this.WriteCommand(Command.NONFISCAL_CLOSE, String.Format(CultureInfo.InvariantCulture, "{0}{1}", (footer) ? 0 : 1, _separator));
             if (!commandWriteResult)
                 return GetCommErrorStatus();
-            CommunicationStatus reply = GetErrorStatus();
-            return reply;
+            return GetErrorStatus();
         }
 
         /// <summary>
@@ -1122,8 +1099,7 @@ namespace NorsaRia.Utils
             if (!commandWriteResult)
                 return GetCommErrorStatus();
 
-            CommunicationStatus reply = GetErrorStatus();
-            return reply;
+            return GetErrorStatus();
         }
 
         #endregion
@@ -1144,8 +1120,7 @@ namespace NorsaRia.Utils
             if (response.HasError)
                 return response;
 
-            response = this.GetPrinterStatus();
-            return response;
+            return this.GetPrinterStatus();
         }
 
         public override CommunicationStatus GetDeviceInfo(bool lastFiscalReceipt)
@@ -1158,8 +1133,7 @@ namespace NorsaRia.Utils
             if (response.HasError)
                 return response;
 
-            response = this.GetFiscalSerial();
-            return response;
+            return this.GetFiscalSerial();
         }
 
         /// <summary>
@@ -1610,8 +1584,7 @@ namespace NorsaRia.Utils
                     return response;
             }
 
-            response = this.PrintFiscalReport(FiscalReportType.ITEM_GROUPS);
-            return response;
+            return this.PrintFiscalReport(FiscalReportType.ITEM_GROUPS);
         }
 
         public override CommunicationStatus PrintReportDEP()
@@ -1624,8 +1597,7 @@ namespace NorsaRia.Utils
                     return response;
             }
 
-            response = this.PrintFiscalReport(FiscalReportType.DEPARTMENTS);
-            return response;
+            return this.PrintFiscalReport(FiscalReportType.DEPARTMENTS);
         }
 
         public override CommunicationStatus PrintReportECR()
@@ -1637,8 +1609,7 @@ namespace NorsaRia.Utils
                 if (response.HasError)
                     return response;
             }
-            response = this.PrintFiscalReport(FiscalReportType.ECR);
-            return response;
+            return this.PrintFiscalReport(FiscalReportType.ECR);
         }
 
         public override CommunicationStatus PrintReportZ()
@@ -1651,8 +1622,7 @@ namespace NorsaRia.Utils
                     return response;
             }
 
-            response = this.PrintFiscalReport(FiscalReportType.Z);
-            return response;
+            return this.PrintFiscalReport(FiscalReportType.Z);
         }
 
         public override CommunicationStatus PrintReportX()
@@ -1665,27 +1635,21 @@ namespace NorsaRia.Utils
                     return response;
             }
 
-            response = this.PrintFiscalReport(FiscalReportType.X);
-            return response;
+            return this.PrintFiscalReport(FiscalReportType.X);
         }
 
         public override CommunicationStatus CancelReceipt()
         {
-            CommunicationStatus response = base.CancelReceipt();
-            response = this.CancelFiscal();
-            return response;
+            return this.CancelFiscal();
         }
 
         public override CommunicationStatus PrintFiscalReportInInterval(DateTime inStartDate, DateTime inStopDate)
         {
-            CommunicationStatus response = base.PrintFiscalReportInInterval(inStartDate, inStopDate);
-
-            response = this.GetStatus();
+            CommunicationStatus response = this.GetStatus();
             if (response.HasError)
                 return response;
 
-            response = this.FiscalMemoryReport(FiscalMemoryReportType.SHORT, inStartDate, inStopDate);
-            return response;
+            return this.FiscalMemoryReport(FiscalMemoryReportType.SHORT, inStartDate, inStopDate);
         }
 
         /// <summary>
@@ -1693,9 +1657,7 @@ namespace NorsaRia.Utils
         /// </summary>
         public override CommunicationStatus PrintFiscalReportInInterval(int reportType, DateTime inStartDate, DateTime inStopDate)
         {
-            CommunicationStatus response = CommunicationStatus.Empty;
-
-            response = this.GetStatus();
+            CommunicationStatus response = this.GetStatus();
             if (response.HasError)
                 return response;
 
@@ -1709,38 +1671,30 @@ namespace NorsaRia.Utils
                     tip = FiscalMemoryReportType.DETAILED;
                     break;
             }
-            response = this.FiscalMemoryReport(tip, inStartDate, inStopDate);
-            return response;
+            return this.FiscalMemoryReport(tip, inStartDate, inStopDate);
         }
 
         public override CommunicationStatus AddMoneyIntoCashRegister(decimal inMoneySum)
         {
-            CommunicationStatus response = base.AddMoneyIntoCashRegister(inMoneySum);
-
-            response = this.GetStatus();
+            CommunicationStatus response = this.GetStatus();
             if (response.HasError)
                 return response;
 
-            response = this.CashInOut(0, inMoneySum);
-
-            return response;
+            return this.CashInOut(0, inMoneySum);
         }
 
         public override CommunicationStatus ExtractMoneyFromCashRegister(decimal inMoneySum)
         {
-            CommunicationStatus response = base.ExtractMoneyFromCashRegister(inMoneySum);
-
-            response = this.GetStatus();
+            CommunicationStatus response = this.GetStatus();
             if (response.HasError)
                 return response;
 
-            response = this.CashInOut(1, inMoneySum);
-            return response;
+            return this.CashInOut(1, inMoneySum);
         }
 
         public override CommunicationStatus Display(string line1, string line2)
         {
-            CommunicationStatus response = base.Display(line1, line2);
+            CommunicationStatus response = CommunicationStatus.Empty;
 
             if (this.dude == null)
             {
@@ -1749,8 +1703,7 @@ namespace NorsaRia.Utils
             if (response.HasError)
                 return response;
 
-            response = this.PrintDisplay(line1, line2);
-            return response;
+            return this.PrintDisplay(line1, line2);
         }
 
         /// <summary>
@@ -1777,9 +1730,7 @@ namespace NorsaRia.Utils
         /// </summary>
         public override CommunicationStatus ForceClose()
         {
-            CommunicationStatus response = base.ForceClose();
-
-            response = this.GetStatus();
+            CommunicationStatus response = this.GetStatus();
             if (DatecsStatusMessage.GetStatusBit(response.StatusBytes[2], 3))
             {
                 //Bon fiscal
@@ -2135,11 +2086,10 @@ namespace NorsaRia.Utils
         /// </summary>
         public override CommunicationStatus DownloadAnaf(string path, int startValue, int endValue)
         {
-            int status = 0;
             this.dude.set_Download_Path(path);
             this.dude.zRange_StartValue = startValue;
             this.dude.zRange_EndValue = endValue;
-            status = this.dude.download_ANAF_ZRange();
+            int status = this.dude.download_ANAF_ZRange();
 
             CommunicationStatus cstatus = CommunicationStatus.Empty;
 
@@ -2156,11 +2106,10 @@ namespace NorsaRia.Utils
         /// </summary>
         public override CommunicationStatus DownloadAnaf(string path, string startValue, string endValue)
         {
-            int status = 0;
             this.dude.set_Download_Path(path);
             this.dude.DateRange_StartValue = startValue;
             this.dude.DateRange_EndValue = endValue;
-            status = this.dude.download_ANAF_DTRange();
+            int status = this.dude.download_ANAF_DTRange();
 
             CommunicationStatus cstatus = CommunicationStatus.Empty;
 
@@ -2178,14 +2127,11 @@ namespace NorsaRia.Utils
         /// </summary>
         public override CommunicationStatus LoadLogo(string bitmap)
         {
-            CommunicationStatus result = CommunicationStatus.Empty;
             bool commandWriteResult = this.WriteCommand(Command.LOAD_LOGO, String.Format(CultureInfo.InvariantCulture, "START{0}", _separator));
             if (!commandWriteResult)
                 return GetCommErrorStatus();
 
-            var bitmapLength = bitmap.Split(72);
-
-            var items = bitmapLength.ToList();
+            var items = bitmap.Split(72).ToList();
             for (var i = 0; i < items.Count; i++)
             {
                 commandWriteResult = this.WriteCommand(Command.LOAD_LOGO, String.Format(CultureInfo.InvariantCulture, "{0}{1}", items[i], _separator));
@@ -2206,8 +2152,7 @@ namespace NorsaRia.Utils
             if (!commandWriteResult)
                 return GetCommErrorStatus();
 
-            result = GetErrorStatus();
-            return result;
+            return GetErrorStatus();
         }
 
         #region IDisposable Members
