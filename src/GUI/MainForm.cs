@@ -248,7 +248,7 @@ namespace NorsaRia.GUI
             var lineFPrintBf = new FPrintBF();
             var lineFPrintItems = new List<FPrintItem>();
             var nonFiscalFprintItems = new List<NonFiscalFprintItem>();
-            var amountInReport = new decimal(0);
+            var amountInReport = 0m;
             var startDateTime = new DateTime();
             var endDateTime = new DateTime();
             var reportType = 0;
@@ -520,16 +520,16 @@ namespace NorsaRia.GUI
             var lineItem = new ItemFiscalDetails();
             lineItem.ProductName = lineItems[1].Trim();
             lineItem.VatCode = Program.Settings.GetVatCode(lineItems[2].Trim());
-            var lineAmount = new decimal(0);
+            var lineAmount = 0m;
             if (
                 !decimal.TryParse(lineItems[3].Trim(), NumberStyles.Any, CultureInfo.InvariantCulture,
                                   out lineAmount)) { lineError = string.Format(CultureInfo.InvariantCulture, "Eroare pret {0}.", lineItems[3]); return null; }
             lineItem.UnitPrice = lineAmount;
-            var lineQuantity = new decimal(0);
+            var lineQuantity = 0m;
             if (
                 !decimal.TryParse(lineItems[4].Trim(), NumberStyles.Any, CultureInfo.InvariantCulture,
                                   out lineQuantity)) { lineError = string.Format(CultureInfo.InvariantCulture, "Eroare cantitate {0}.", lineItems[4]); return null; }
-            if (lineQuantity == new decimal(0)) { lineError = string.Format(CultureInfo.InvariantCulture, "Eroare cantitate {0}.", lineItems[4]); return null; }
+            if (lineQuantity == 0m) { lineError = string.Format(CultureInfo.InvariantCulture, "Eroare cantitate {0}.", lineItems[4]); return null; }
             lineItem.ProductQuantity = lineQuantity;
             var lineDiscType = 0;
             if (!int.TryParse(lineItems[5], out lineDiscType))
@@ -537,7 +537,7 @@ namespace NorsaRia.GUI
             if (lineDiscType < 0 || lineDiscType > 4)
             { lineError = string.Format(CultureInfo.InvariantCulture, "Eroare discount {0}.\r\nValorile pentru tipul de discount sunt intre 0 si 4 inclusiv.", lineItems[5]); return null; }
             lineItem.DiscountType = lineDiscType;
-            var lineDiscount = new decimal(0);
+            var lineDiscount = 0m;
             if (
                 !decimal.TryParse(lineItems[6].Trim(), NumberStyles.Any, CultureInfo.InvariantCulture,
                                   out lineDiscount)) { lineError = string.Format(CultureInfo.InvariantCulture, "Eroare valoare discount {0}.", lineItems[6]); return null; }
@@ -591,7 +591,7 @@ namespace NorsaRia.GUI
             var lineFPrintItems = new List<FPrintItem>();
             var nonFiscalFprintItems = new List<NonFiscalFprintItem>();
             var ticketType = TicketType.FPrint;
-            var reportAmount = new decimal(0);
+            var reportAmount = 0m;
             var dateFrom = new DateTime();
             var dateTo = new DateTime();
             var reportType = 0;
@@ -708,7 +708,7 @@ namespace NorsaRia.GUI
                             errors = "Valoarea introdusa nu este in formatul corect";
                             return null;
                         }
-                        if (reportAmount <= new Decimal(0))
+                        if (reportAmount <= 0m)
                         {
                             errors = "Valoarea introdusa trebuie sa fie un numar mai mare decat zero"; return null;
                         }
@@ -806,7 +806,7 @@ namespace NorsaRia.GUI
                                                    lineParams[1]);
                             return null;
                         }
-                        var discountAmount = new decimal(0);
+                        var discountAmount = 0m;
                         if (
                             !decimal.TryParse(lineParams[2], NumberStyles.Any, CultureInfo.InvariantCulture,
                                               out discountAmount))
@@ -841,7 +841,7 @@ namespace NorsaRia.GUI
                             decimal valoarePlata;
                             if (lineParams.Count() < 3 || !decimal.TryParse(lineParams[2], NumberStyles.Any, CultureInfo.InvariantCulture, out valoarePlata))
                             {
-                                valoarePlata = new decimal(0);
+                                valoarePlata = 0m;
                             }
                             switch (metodaPlata)
                             {
@@ -933,9 +933,9 @@ namespace NorsaRia.GUI
             var lineFPrintItems = new List<FPrintItem>();
             var nonFiscalFprintItems = new List<NonFiscalFprintItem>();
             string lineError = null;
-            decimal amountInReport = new decimal(0);
+            decimal amountInReport = 0m;
             var ticketType = TicketType.BonFiscal;
-            var reportAmount = new decimal(0);
+            var reportAmount = 0m;
             var dateFrom = new DateTime();
             var dateTo = new DateTime();
             var reportType = 0;
@@ -1006,7 +1006,7 @@ namespace NorsaRia.GUI
                             errors = "Valoarea introdusa nu este in formatul corect";
                             return null;
                         }
-                        if(reportAmount <= new Decimal(0))
+                        if(reportAmount <= 0m)
                         {
                             errors = "Valoarea introdusa trebuie sa fie un numar mai mare decat zero"; return null;
                         } 
@@ -1075,7 +1075,7 @@ namespace NorsaRia.GUI
                             errors = string.Format(CultureInfo.InvariantCulture, "Eroare tip discount {0}.\r\nValorile pentru tipul de discount sunt intre 0 si 4 inclusiv.", lineParams[2]);
                             return null;
                         }
-                        var discountAmount = new decimal(0);
+                        var discountAmount = 0m;
                         if (
                             !decimal.TryParse(lineParams[3], NumberStyles.Any, CultureInfo.InvariantCulture,
                                               out discountAmount))
@@ -1114,7 +1114,7 @@ namespace NorsaRia.GUI
                             errors = "Eroare format fisier.\r\nLinia 'MP' trebuie sa contina cel putin 3 valori";
                             return null;
                         }
-                        var fiscalPayAmount = new decimal(0);
+                        var fiscalPayAmount = 0m;
                         if (
                             !decimal.TryParse(lineParams[2].Trim(), NumberStyles.Any, CultureInfo.InvariantCulture,
                                               out fiscalPayAmount))
@@ -1182,7 +1182,7 @@ namespace NorsaRia.GUI
                             !decimal.TryParse(lineParams[1].Trim(), NumberStyles.Any, CultureInfo.InvariantCulture,
                                               out amountInReport))
                         {
-                            amountInReport = new decimal(0);
+                            amountInReport = 0m;
                         }
                         break;
                     case "BN":
@@ -1297,13 +1297,13 @@ namespace NorsaRia.GUI
             }
 
             errors = null;
-            if(amountInReport > new decimal(0) && lineFiscalPayments.Count == 0)
+            if(amountInReport > 0m && lineFiscalPayments.Count == 0)
             {
                 Program.Logger.WriteMessage(string.Format(CultureInfo.InvariantCulture, "Bon fiscal fara plata {0}", file));
             }
             if(lineFiscalPayments.Count == 0)
             {
-                lineFiscalPayments.Add(new FiscalPayment(0, new decimal(0)));
+                lineFiscalPayments.Add(new FiscalPayment(0, 0m));
             }
             return new Ticket(file, ticketType, reportAmount, reportType, dateFrom, dateTo, lineBF, lineOperator,
                                 lineItems, lineFiscalPayments, lineFiscalDiscounts, lineBarCodes, lineNonFiscalTexts,

@@ -40,7 +40,7 @@ namespace NorsaRia.GUI
                 ShowError("Valoarea introdusa nu este in formatul corect");
                 return;
             }
-            if (sum <= new Decimal(0))
+            if (sum <= 0m)
             {
                 ShowError("Valoarea introdusa trebuie sa fie un numar mai mare decat zero");
                 return;
