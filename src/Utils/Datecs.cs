@@ -21,7 +21,7 @@ namespace NorsaRia.Utils
         private string _serverAddress;
         private int _serverPort;
         private ConnectionType _connection;
-        public ConnectionType _Connection
+        public ConnectionType Connection
         {
             get { return _connection; }
         }
