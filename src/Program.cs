@@ -98,12 +98,11 @@ namespace NorsaRia
 
 			Logger = new Logger();
 			settings = new Settings();
-			bool settingsLoadStatus;
 			// if settings load is not OK we cannot proceed!
-			if (!(settingsLoadStatus = LoadSettings())) ;
-			else
+			bool settingsLoadStatus = LoadSettings();
+			if (settingsLoadStatus)
 			{
-				/// test if fiscal printer is connected and responds on the configured COM port
+				// test if fiscal printer is connected and responds on the configured COM port
 				fiscalPrinter = GenericFiscalPrinter.GetFiscalPrinterInstance("DATECS", Program.settings.FiscalPrinter.ComPort, 115200);
 				CommunicationStatus fpStatus = fiscalPrinter.GetDeviceInfo(false);
 				// Only communication errors mark start-up as failed; other error types, or no
