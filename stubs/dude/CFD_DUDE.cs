@@ -91,8 +91,7 @@ namespace dude
                 return ERR_NOT_CONNECTED;
             }
 
-            string paper = _paper;
-            if (File.Exists(Path.Combine(Path.GetDirectoryName(paper), "dude.paperout")))
+            if (File.Exists(Path.Combine(Path.GetDirectoryName(_paper), "dude.paperout")))
             {
                 SetStateBits();
                 _status[2] |= 0x01;
@@ -101,7 +100,7 @@ namespace dude
             }
 
             data = data ?? string.Empty;
-            string[] p = data.Split('\t');
+            string[] fields = data.Split('\t');
             int code = 0;
             answer = Field(0);
             switch ((char)command)
@@ -113,8 +112,8 @@ namespace dude
                     break;
                 case '1':
                     decimal price, qty, value;
-                    if (p.Length < 6 || !Num(p[2], out price) || !Num(p[3], out qty)
-                        || !Adjust(Math.Round(price * qty, 2, MidpointRounding.AwayFromZero), p[4], p[5], out value))
+                    if (fields.Length < 6 || !Num(fields[2], out price) || !Num(fields[3], out qty)
+                        || !Adjust(Math.Round(price * qty, 2, MidpointRounding.AwayFromZero), fields[4], fields[5], out value))
                     {
                         code = ERR_SYNTAX;
                         break;
@@ -123,7 +122,7 @@ namespace dude
                     break;
                 case '3':
                     decimal after;
-                    if (p.Length < 4 || !Adjust(_total, p[2], p[3], out after))
+                    if (fields.Length < 4 || !Adjust(_total, fields[2], fields[3], out after))
                     {
                         code = ERR_SYNTAX;
                         break;
@@ -132,7 +131,7 @@ namespace dude
                     break;
                 case '5':
                     decimal amount;
-                    if (p.Length < 2 || !Num(p[1], out amount))
+                    if (fields.Length < 2 || !Num(fields[1], out amount))
                     {
                         code = ERR_SYNTAX;
                         break;
@@ -181,7 +180,7 @@ namespace dude
                 answer = Field(code);
                 return code;
             }
-            File.AppendAllText(paper, string.Format(CultureInfo.InvariantCulture, "{0} {1}{2}", (char)command, data, Environment.NewLine));
+            File.AppendAllText(_paper, string.Format(CultureInfo.InvariantCulture, "{0} {1}{2}", (char)command, data, Environment.NewLine));
             return 0;
         }
 
