@@ -345,27 +345,27 @@ namespace NorsaRia.GUI
                 {
                     if (Program.Settings.GeneralSettings.TipFormat == FormatType.XML)
                     {
-                        var sb = "<raspuns><eroare>true</eroare><mesaje>";
+                        var answer = "<raspuns><eroare>true</eroare><mesaje>";
                         foreach (var e in Program.FiscalPrinter.AsyncStatus.Errors)
                         {
-                            sb += string.Format(CultureInfo.InvariantCulture, "<mesaj>{0}</mesaj>", e);
+                            answer += string.Format(CultureInfo.InvariantCulture, "<mesaj>{0}</mesaj>", e);
                         }
-                        return sb + "</mesaje></raspuns>";
+                        return answer + "</mesaje></raspuns>";
                     }
                     if (Program.Settings.GeneralSettings.TipFormat == FormatType.JSON)
                     {
-                        var sb = "{\"eroare\":true,\"mesaje\":[";
+                        var answer = "{\"eroare\":true,\"mesaje\":[";
                         var counter = 0;
                         foreach (var e in Program.FiscalPrinter.AsyncStatus.Errors)
                         {
                             if (counter > 0)
                             {
-                                sb += ",";
+                                answer += ",";
                             }
-                            sb += string.Format(CultureInfo.InvariantCulture, "\"{0}\"", e.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n"));
+                            answer += string.Format(CultureInfo.InvariantCulture, "\"{0}\"", e.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n"));
                             counter++;
                         }
-                        return sb + "]}";
+                        return answer + "]}";
                     }
                 }
             }
